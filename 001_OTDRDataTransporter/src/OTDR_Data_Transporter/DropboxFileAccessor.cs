@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using System.IO;
 using Dropbox.Api;
-using Dropbox.Api.Common;
 using Dropbox.Api.Files;
 
 namespace OTDR_Data_Transporter

@@ -146,5 +146,25 @@ namespace OTDR_Data_Transporter
                 return result;
             }
         }
+
+        public bool makeFolder(string storagePath, string folderName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool deleteFolder(string folderPath)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool saveFile(byte[] file, string storagePath, string fileName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool deleteFile(string filePath)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -121,7 +121,7 @@ namespace OTDR_Data_Transporter.OTDRCore
                 tmpEvent.distance = COTDRConvert.ConvertEventDataIndexToDistanceValue(tmpEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2], acquisitionOffset_10ps, samplingInterval_10ps, groupIndex, "km");
                 tmpEvent.eventNo = "R";
                 tmpEvent.spliceLoss = m_sorVer2.keyEventBlock[0].eventLoss / 1000.0;
-                tmpEvent.returnLoss = m_sorVer2.keyEventBlock[0].eventReflectance / 1000.0;
+                tmpEvent.returnLoss = m_sorVer2.keyEventBlock[0].eventReflectance / -1000.0;
                 tmpEvent.cumulateLoss = m_sorVer2.YSEventParamsBlock.totalLosses[0] / 1000.0;
                 tmpEvent.unitLoss = m_sorVer2.keyEventBlock[0].attenuationCoefficientLeadInFiber / 1000.0;
 
@@ -204,8 +204,6 @@ namespace OTDR_Data_Transporter.OTDRCore
                 }
 
                 tmpEvent.spliceLoss = m_sorVer2.keyEventBlock[eventArrayIndex].eventLoss / 1000.0;
-                // Reflectance is negated here but not for the reference event, so the sign of
-                // returnLoss differs between the two.
                 tmpEvent.returnLoss = m_sorVer2.keyEventBlock[eventArrayIndex].eventReflectance / - 1000.0;
                 tmpEvent.cumulateLoss = m_sorVer2.YSEventParamsBlock.totalLosses[eventArrayIndex] / 1000.0;
                 tmpEvent.unitLoss = m_sorVer2.keyEventBlock[eventArrayIndex].attenuationCoefficientLeadInFiber / 1000.0;
