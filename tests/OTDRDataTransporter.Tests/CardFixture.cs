@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Http;
 using FlashAirCard;
 using Xunit;
 
@@ -24,7 +22,6 @@ namespace OTDRDataTransporter.Tests
             File.WriteAllText(Path.Combine(Root, "top.pdf"), "%PDF-1.4");
             Server = new CardServer(Root);
             Server.Start();
-            HttpClient.DefaultProxy = new WebProxy(Server.ProxyUrl);
         }
 
         public static string TempDir(string name)

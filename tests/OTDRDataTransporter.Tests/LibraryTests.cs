@@ -17,6 +17,8 @@ namespace OTDRDataTransporter.Tests
         public CardClientTests(CardFixture card)
         {
             this.card = card;
+            // App tests in this collection point the proxy at their own card.
+            System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(card.Server.ProxyUrl);
         }
 
         // L3: the card's file list and network settings through command.cgi.
