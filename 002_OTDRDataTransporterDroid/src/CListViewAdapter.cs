@@ -9,7 +9,6 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
-using Android.Provider;
 
 using OTDR_Data_Transporter.SORFileIO;
 using OTDR_Data_Transporter.SORFileIO.Reader;

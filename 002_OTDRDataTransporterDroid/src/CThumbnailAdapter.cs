@@ -11,7 +11,6 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
-using Android.Provider;
 using Android.Util;
 
 using OTDR_Data_Transporter.SORFileIO;

@@ -11,7 +11,6 @@ using Environment = Android.OS.Environment;
 using Path = System.IO.Path;
 using System;
 using System.Linq;
-using Java.Lang;
 using System.Collections.Generic;
 
 using OTDR_Data_Transporter.Droid.Activity.Common;

@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using OTDR_Data_Transporter.Droid.Activity.FileListActivity;
 
 namespace OTDR_Data_Transporter.Droid
 {

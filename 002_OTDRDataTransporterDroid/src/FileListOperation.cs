@@ -58,7 +58,7 @@ namespace OTDR_Data_Transporter.Droid
 
         public void OnFileListClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            TextCheckbox itemCheckBox = e.View.FindViewById<TextCheckbox>(Resource.Id.fileListCheckbox);
+            TextCheckbox itemCheckBox = e.View.FindViewById<TextCheckbox>(Resource.Id.checkbox);
             string itemText = itemCheckBox.text;
 
             if (isActionMode)
@@ -104,7 +104,7 @@ namespace OTDR_Data_Transporter.Droid
             // Action mode is entered before the flag is set so that the sub-menu switches to
             // select mode. The long-pressed item then starts out checked.
             StartActionMode();
-            TextCheckbox itemCheckBox = e.View.FindViewById<TextCheckbox>(Resource.Id.fileListCheckbox);
+            TextCheckbox itemCheckBox = e.View.FindViewById<TextCheckbox>(Resource.Id.checkbox);
             var itemText = itemCheckBox.text;
             m_fileManager.fileList[itemText] = true;
             itemCheckBox.item.isChecked = true;
@@ -295,7 +295,7 @@ namespace OTDR_Data_Transporter.Droid
             bool isChecked = ((TextCheckbox)sender).Checked;
             string itemName = ((TextCheckbox)sender).text;
             m_fileManager.fileList[itemName] = isChecked;
-            IFileListViewItem item = ((TextCheckbox)sender).item;
+            ListItem item = ((TextCheckbox)sender).item;
             item.isChecked = isChecked;
             CheckSelectedFilesNum();
 
@@ -332,7 +332,7 @@ namespace OTDR_Data_Transporter.Droid
                 var childView = view.GetChildAt(i);
                 if (childView != null)
                 {
-                    var checkbox = childView.FindViewById<TextCheckbox>(Resource.Id.fileListCheckbox);
+                    var checkbox = childView.FindViewById<TextCheckbox>(Resource.Id.checkbox);
                     checkbox.Checked = isChecked;
                 }
 

@@ -8,7 +8,6 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Widget;
 using Android.Text;
-using Android.Text.Method;
 using Android.Views;
 
 using FlashAirClient;

@@ -5,7 +5,6 @@ using Android.Views; // LayoutInflater
 using Android.Widget;
 using Android.Content; // Content
 using Android.Graphics;
-using Android.Renderscripts;
 
 namespace OTDR_Data_Transporter.Droid.Activity.Common
 {

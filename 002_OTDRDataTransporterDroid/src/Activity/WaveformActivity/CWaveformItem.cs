@@ -3,6 +3,7 @@ using Android.Graphics;
 using Android.Util;
 using Android.Content;
 using Android.Views;
+using OTDR_Data_Transporter.Droid.Activity.WaveformActivity.Display;
 
 namespace OTDR_Data_Transporter.Droid.Activity.WaveformActivity
 {

@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Content.Res;
-using Android.Views.Animations;
 using Android.Views;
 using Android.Widget;
 using Android.Util;
