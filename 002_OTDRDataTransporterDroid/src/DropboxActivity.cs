@@ -81,8 +81,8 @@ namespace OTDR_Data_Transporter.Droid
         }
 
         /// <summary>
-        /// Uploads the files in order into the remote folder that is current when each file starts.
-        /// It stops at the first failure and refreshes the listing only if every file succeeded.
+        /// Uploads the files in order below the current remote folder, keeping their folder layout
+        /// below transportFilesDir. It stops at the first failure and refreshes the listing only if every file succeeded.
         /// For five files where the third fails, the progress shows 2 of 5 and the list is not
         /// reloaded. With an empty list the loop does nothing and the listing is refreshed.
         /// </summary>
@@ -100,6 +100,11 @@ namespace OTDR_Data_Transporter.Droid
             {
                 dialog.SetFileName(info.name);
 
+                // As in InternalStorageActivity: "<dir>/A/x.sor" with name "x.sor" goes to
+                // currentDir + "/A".
+                string infoPath = (transportFilesDir != "") ? info.path.Replace(transportFilesDir, "") : info.path;
+                string storagePath = m_fileManager.currentDir + infoPath.Replace("/" + info.name, "");
+
                 // Each transfer runs off the UI thread. Awaiting inside the loop keeps uploads
                 // sequential, so the progress count matches the files done.
                 isSuccess = await Task.Run(() =>
@@ -107,7 +112,7 @@ namespace OTDR_Data_Transporter.Droid
                     return fileTransfer.ExecuteSaveFile(
                         new DeviceFileAccessor(),
                         new DropboxFileAccessor(m_authManager.accessToken),
-                        m_fileManager.currentDir, info);
+                        storagePath, info);
                 });
 
                 if (false == isSuccess)
