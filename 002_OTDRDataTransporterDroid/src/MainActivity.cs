@@ -721,9 +721,7 @@ namespace OTDR_Data_Transporter.Droid
 
                         intent.PutExtra("ssid", networkSSID);
                         intent.PutExtra("password", networkPassword);
-                        // TimeSpan.Milliseconds is the millisecond component (0–999), not the
-                        // total. For example, 5 minutes passes 0.
-                        intent.PutExtra("timeout", deviceTimeout.Milliseconds);
+                        intent.PutExtra("timeout", (int)deviceTimeout.TotalMilliseconds);
 
                         StartActivity(intent);
                     }

@@ -99,8 +99,10 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
             {
                 distance.Text = "0.000";
             }
-            // Always runs, so the value set for the "R" row is replaced by item.distance.
-            distance.Text = item.distance;
+            else
+            {
+                distance.Text = item.distance;
+            }
             // 接続損失
             TextView spliceLoss = v.FindViewById<TextView>(Resource.Id.event_listview_item_splice_loss);
             spliceLoss.Text = item.spliceLoss;
