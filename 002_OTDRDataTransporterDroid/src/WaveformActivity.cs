@@ -140,6 +140,7 @@ namespace OTDR_Data_Transporter.Droid
                 // straight away.
                 marker1.SetIndex(m_waveformView.cursor.index);
                 execute2PointAnalysis(ref m_waveform, marker1.index, marker2.index);
+                m_waveformView.Invalidate();
             };
 
             // Marker2 Buttonのイベント定義
@@ -149,6 +150,7 @@ namespace OTDR_Data_Transporter.Droid
                 marker2.isVisible = true;
                 marker2.SetIndex(m_waveformView.cursor.index);
                 execute2PointAnalysis(ref m_waveform, marker1.index, marker2.index);
+                m_waveformView.Invalidate();
             };
 
             // Marker Delete Buttonのイベント定義
@@ -167,7 +169,7 @@ namespace OTDR_Data_Transporter.Droid
                 marker2.SetIndex(0);
 
                 m_waveform.isAnalysisOn = false;
-                
+                m_waveformView.Invalidate();
             };
 
             // Info Area Change Buttonのイベント定義
