@@ -270,8 +270,7 @@ namespace OTDR_Data_Transporter.Droid
                 // gives "250.0m". Otherwise it stays in km with three decimals.
                 if (analysisKmTemp < 1)
                 {
-                    analysisKmTemp = analysisKmTemp * 1000;
-                    waveform.analysis1to2Km = analysisKmTemp.ToString("F1") + "m";
+                    waveform.analysis1to2Km = (analysisKmTemp * 1000).ToString("F1") + "m";
                 }
                 else
                 {
