@@ -118,6 +118,8 @@ namespace OTDRDataTransporter.Tests
         }
     }
 
+    // DROPBOX_STANDIN_ROOT is process-wide, as the proxy is: the drive's app tests set it too.
+    [Collection("card")]
     public class StorageAccessorTests
     {
         // L4: the phone's storage through PCLStorage.
