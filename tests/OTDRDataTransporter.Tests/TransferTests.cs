@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace OTDRDataTransporter.Tests
+{
+    /// <summary>
+    /// A7-A10: the jobs that move checked card entries to the phone, to a mail and to the drive,
+    /// and the phone storage screen, run through the activities as a user runs them.
+    /// </summary>
+    [Collection("card")]
+    public class TransferTests
+    {
+        static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2 };
+        static readonly byte[] Png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+        static readonly byte[] Pdf = { 0x25, 0x50, 0x44, 0x46, 0x2D, 0x31 };
+        const string Provider = "content://com.otdrdatatransporter.droid.fileprovider/external/";
+        const string MailStream = "STREAM=" + Provider + "Android/data/com.otdrdatatransporter.droid/files/temp/";
+
+        /// <summary>Card: DCIM/trace1.sor, DCIM/doc.pdf, DCIM/RUN1/b.jpg, DCIM/RUN1/SUB/c.sor, top.pdf.</summary>
+        static AppHost NewApp(string connectedSsid = "flashair_standin")
+        {
+            var app = new AppHost(connectedSsid);
+            app.CardFile("DCIM/trace1.sor", SorBuilder.RefEventWithThreeEvents().Build());
+            app.CardFile("DCIM/doc.pdf", Pdf);
+            app.CardFile("DCIM/RUN1/b.jpg", Jpeg);
+            app.CardFile("DCIM/RUN1/SUB/c.sor", SorBuilder.NoEvents().Build());
+            app.CardFile("top.pdf", Pdf);
+            return app;
+        }
+
+        static string Do(AppHost app, params string[] commands)
+        {
+            string screen = null;
+            foreach (string command in commands) screen = app.Host.Execute(command);
+            return screen;
+        }
+
+        static string Phone(AppHost app, string path) => Path.Combine(app.Settings.DataDir, "sdcard", path);
+
+        static string Temp(AppHost app, string path = "") =>
+            Phone(app, Path.Combine("Android/data/com.otdrdatatransporter.droid/files/temp", path));
+
+        /// <summary>The card's DCIM/RUN1 tree and DCIM/trace1.sor, byte for byte, below dir.</summary>
+        static void AssertCopied(AppHost app, string dir)
+        {
+            foreach (string file in new[] { "trace1.sor", "RUN1/b.jpg", "RUN1/SUB/c.sor" })
+                Assert.Equal(File.ReadAllBytes(Path.Combine(app.CardRoot, "DCIM", file)), File.ReadAllBytes(Path.Combine(dir, file)));
+            Assert.False(File.Exists(Path.Combine(dir, "doc.pdf")));
+        }
+
+        // A7: checked folder and file -> Download -> a phone folder -> Save here -> OK.
+        [Fact]
+        public void DownloadCopiesTheCheckedEntriesIntoThePhoneFolder()
+        {
+            using (AppHost app = NewApp())
+            {
+                Directory.CreateDirectory(Phone(app, "Download"));
+                app.Host.Start();
+
+                string screen = Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Download");
+                Assert.StartsWith("== InternalStorageActivity", screen);
+                Assert.Contains("[Save here]", screen);
+                Assert.DoesNotContain("[Save here] [disabled]", screen);
+                Assert.Contains("== dialog \"Confirm\"", Do(app, "tap Download", "tap Save here"));
+
+                screen = Do(app, "tap OK");
+                AssertCopied(app, Phone(app, "Download"));
+                Assert.Contains("\"RUN1\"", screen);
+                Assert.Contains("\"trace1.sor\"", screen);
+                Assert.Empty(app.Host.ShowingDialogs);
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+
+        // A7 errors: a file gone from the card stops the copy at it; an unreachable card stops before the question.
+        [Fact]
+        public void DownloadStopsWithTheErrorWhenTheCardFails()
+        {
+            using (AppHost app = NewApp())
+            {
+                app.Host.Start();
+                Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Download", "tap Save here");
+
+                File.Delete(Path.Combine(app.CardRoot, "DCIM/RUN1/b.jpg"));
+                string screen = Do(app, "tap OK");
+                Assert.Contains("== dialog \"Storage error\"", screen);
+                Assert.Contains("\"RUN1\"", screen);
+                Assert.True(Directory.Exists(Phone(app, "RUN1")));
+                Assert.False(File.Exists(Phone(app, "trace1.sor")));
+
+                app.Card.Dispose();
+                screen = Do(app, "tap OK", "tap Save here");
+                Assert.Contains("== dialog \"Storage error\"", screen);
+                Assert.DoesNotContain("\"Confirm\"", screen);
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+
+        // A8: the phone storage from the menu: browse, open files, make a folder, Back up and out.
+        [Fact]
+        public void PhoneStorageBrowsesOpensFilesAndMakesAFolder()
+        {
+            using (AppHost app = NewApp())
+            {
+                Directory.CreateDirectory(Phone(app, "Pictures"));
+                File.WriteAllBytes(Phone(app, "Pictures/p.png"), Png);
+                File.WriteAllBytes(Phone(app, "Pictures/r.pdf"), Pdf);
+                SorBuilder.StartPointWithTwoEvents().WriteTo(Phone(app, "Pictures/t.sor"));
+                SorBuilder.WithoutVendorBlock().WriteTo(Phone(app, "Pictures/bad.sor"));
+                app.Host.Start();
+
+                string screen = Do(app, "menu Internal storage");
+                Assert.StartsWith("== InternalStorageActivity", screen);
+                Assert.Contains("[Save here] [disabled]", screen);
+                Assert.Contains("Path:" + Phone(app, "Pictures"), Do(app, "tap Pictures"));
+                Assert.Contains("outside the app: android.intent.action.VIEW image/* " + Provider + "Pictures/p.png", Do(app, "tap p.png"));
+                Assert.Contains("outside the app: android.intent.action.VIEW application/pdf " + Provider + "Pictures/r.pdf", Do(app, "tap r.pdf"));
+                Assert.StartsWith("== WaveformActivity", Do(app, "tap t.sor"));
+                Assert.StartsWith("== InternalStorageActivity", Do(app, "back"));
+                Assert.Contains("== dialog \"Unsupported file\"", Do(app, "tap bad.sor"));
+
+                screen = Do(app, "tap OK", "back");
+                Assert.Contains("Path:" + Phone(app, "") + "\"", screen);
+                Assert.DoesNotContain("p.png", screen);
+                Assert.Contains("== dialog \"New folder\"", Do(app, "tap New folder"));
+                screen = Do(app, "type \"folder name\" Mine", "tap OK");
+                Assert.Contains("\"Mine\"", screen);
+                Assert.True(Directory.Exists(Phone(app, "Mine")));
+                Assert.StartsWith("== MainActivity", Do(app, "back"));
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+
+        // A9: a checked folder and file are copied to temp/mail (old content gone), zipped and sent.
+        [Fact]
+        public void MailZipsTheCheckedEntries()
+        {
+            using (AppHost app = NewApp())
+            {
+                app.Host.Start();
+                Directory.CreateDirectory(Temp(app, "mail/old"));
+                File.WriteAllText(Temp(app, "mail/old/stale.txt"), "x");
+
+                string screen = Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Mail");
+                Assert.Contains("== outside the app: android.intent.action.SEND message/rfc822 ", screen);
+                Assert.Contains(MailStream + "transportData.zip", screen);
+                Assert.False(Directory.Exists(Temp(app, "mail/old")));
+                AssertCopied(app, Temp(app, "mail"));
+
+                string unzipped = CardFixture.TempDir("unzipped");
+                ZipFile.ExtractToDirectory(Temp(app, "transportData.zip"), unzipped);
+                AssertCopied(app, unzipped);
+                Assert.Equal(3, Directory.GetFiles(unzipped, "*", SearchOption.AllDirectories).Length);
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+
+        // A9 rules: one plain file goes as it is, one (empty) folder is zipped; a card gone -> the error.
+        [Fact]
+        public void MailAttachesOnePlainFileAsItIsAndReportsAGoneCard()
+        {
+            using (AppHost app = NewApp())
+            {
+                Directory.CreateDirectory(Path.Combine(app.CardRoot, "EMPTY"));
+                app.Host.Start();
+                Assert.Contains(MailStream + "mail/top.pdf", Do(app, "check top.pdf", "tap Mail"));
+                Assert.Contains(MailStream + "transportData.zip", Do(app, "menu up", "check EMPTY", "tap Mail"));
+                using (ZipArchive zip = ZipFile.OpenRead(Temp(app, "transportData.zip")))
+                    Assert.Equal(new[] { "EMPTY/" }, zip.Entries.Select(e => e.FullName));
+
+                app.Card.Dispose();
+                string screen = Do(app, "tap Mail");
+                Assert.Contains("== dialog \"Error\"", screen);
+                Assert.DoesNotContain("outside the app", screen);
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+    }
+}
