@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Android.Net.Wifi;
 using Xunit;
 
 namespace OTDRDataTransporter.Tests
@@ -50,6 +52,24 @@ namespace OTDRDataTransporter.Tests
                 Assert.Equal(File.ReadAllBytes(Path.Combine(app.CardRoot, "DCIM", file)), File.ReadAllBytes(Path.Combine(dir, file)));
             Assert.False(File.Exists(Path.Combine(dir, "doc.pdf")));
         }
+
+        static string Drive()
+        {
+            string root = CardFixture.TempDir("drive");
+            Directory.CreateDirectory(Path.Combine(root, "Reports"));
+            File.WriteAllText(Path.Combine(root, "readme.txt"), "drive");
+            Environment.SetEnvironmentVariable("DROPBOX_STANDIN_ROOT", root);
+            return root;
+        }
+
+        static string Token(AppHost app)
+        {
+            string file = Path.Combine(app.Settings.DataDir, "shared_prefs", "prefs.xml");
+            Match m = Regex.Match(File.Exists(file) ? File.ReadAllText(file) : "", "ACCESS_TOKEN\">([^<]*)<");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        static WifiManager Wifi(AppHost app) => (WifiManager)app.Host.Device.GetSystemService("wifi");
 
         // A7: checked folder and file -> Download -> a phone folder -> Save here -> OK.
         [Fact]
@@ -175,6 +195,110 @@ namespace OTDRDataTransporter.Tests
                 string screen = Do(app, "tap Mail");
                 Assert.Contains("== dialog \"Error\"", screen);
                 Assert.DoesNotContain("outside the app", screen);
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+
+        // A10: upload from the card's Wi-Fi: pick a network, sign in, browse, make a folder, save,
+        // then Back out signed in and the main screen reconnects to the card.
+        [Fact]
+        public void UploadSignsInAndSavesIntoTheDriveFolder()
+        {
+            using (AppHost app = NewApp("office"))
+            {
+                string drive = Drive();
+                app.Host.Start();
+                Do(app, "tap flashair_standin", "type password 12345678", "tap OK");
+
+                string screen = Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Upload");
+                AssertCopied(app, Temp(app));
+                Assert.Contains("== dialog \"Select Wi-Fi\"", screen);
+                screen = Do(app, "tap office", "type password officepass", "tap Connect");
+                Assert.Equal("\"office\"", Wifi(app).ConnectionInfo.SSID);
+                Assert.StartsWith("== DropboxActivity", screen);
+                Assert.Contains("\"readme.txt\"", screen);
+                Assert.NotNull(Token(app));
+
+                Assert.Contains("Path:/Reports", Do(app, "tap Reports"));
+                Assert.Contains("\"Run\"", Do(app, "tap New folder", "type \"folder name\" Run", "tap OK"));
+                Assert.Contains("== dialog \"Confirm\"", Do(app, "tap Upload"));
+                screen = Do(app, "tap OK");
+                AssertCopied(app, Path.Combine(drive, "Reports"));
+                Assert.True(Directory.Exists(Path.Combine(drive, "Reports/Run")));
+                Assert.Contains("\"RUN1\"", screen);
+                Assert.False(Directory.Exists(Path.Combine(drive, "RUN1")) || File.Exists(Path.Combine(drive, "trace1.sor")));
+
+                Assert.Contains("Path:\"", Do(app, "back"));
+                Assert.Contains("== dialog \"Confirm\": \"Log out of Dropbox before closing?\"", Do(app, "back"));
+                screen = Do(app, "tap Stay logged in");
+                Assert.StartsWith("== MainActivity \"FlashAir connected\"", screen);
+                Assert.Contains("Path:/DCIM\"", screen);
+                Assert.Contains("\"trace1.sor\"", screen);
+                Assert.Equal("\"flashair_standin\"", Wifi(app).ConnectionInfo.SSID);
+                Assert.NotNull(Token(app));
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+
+        // A10 rules: a network saved in "Internet" is joined again without the picker and the kept
+        // token signs in without a new sign-in; in station mode nothing is changed.
+        [Fact]
+        public void UploadReusesTheSavedNetworkAndTokenAndSkipsTheChangeInStationMode()
+        {
+            using (AppHost app = NewApp())
+            {
+                Drive();
+                app.Host.Start();
+                Do(app, "check top.pdf", "tap Upload", "tap office", "type password officepass", "tap Connect");
+                string token = Token(app);
+                Do(app, "back", "tap Stay logged in", "tap flashair_standin", "type password 12345678", "tap OK");
+
+                string screen = Do(app, "check top.pdf", "tap Upload");
+                Assert.StartsWith("== DropboxActivity", screen);
+                Assert.DoesNotContain("== dialog", screen);
+                Assert.Equal("\"office\"", Wifi(app).ConnectionInfo.SSID);
+                Assert.Equal(token, Token(app));
+
+                Do(app, "back", "tap Stay logged in", "menu Change network", "tap Change target", "type \"IP address\" 127.0.0.1", "tap Connect");
+                screen = Do(app, "check top.pdf", "tap Upload");
+                Assert.StartsWith("== DropboxActivity", screen);
+                Assert.DoesNotContain("== dialog", screen);
+                Assert.Equal("\"flashair_standin\"", Wifi(app).ConnectionInfo.SSID);
+                Assert.Empty(app.Host.Crashes);
+            }
+        }
+
+        // A10 rules: mobile data; Reload of a vanished drive folder; Logout menu signs in again;
+        // the logout question's No stays and Logout finishes signed out.
+        [Fact]
+        public void UploadOverMobileDataThenReloadLogoutAndTheLogoutQuestion()
+        {
+            using (AppHost app = NewApp())
+            {
+                string drive = Drive();
+                app.Host.Start();
+
+                string screen = Do(app, "check top.pdf", "tap Upload", "tap Mobile data");
+                Assert.StartsWith("== DropboxActivity", screen);
+                Assert.Equal(WifiState.Disabled, Wifi(app).WifiState);
+                string token = Token(app);
+
+                Do(app, "tap Reports");
+                Directory.Delete(Path.Combine(drive, "Reports"));
+                screen = Do(app, "menu Refresh");
+                Assert.Contains("#signInBtn [Select Wi-Fi]", screen);
+                Assert.Contains("== dialog", screen);
+                Assert.Contains("\"Select Wi-Fi\"", Do(app, "tap OK", "tap Select Wi-Fi"));
+
+                screen = Do(app, "tap Mobile data", "menu Logout", "tap OK");
+                Assert.Contains("\"readme.txt\"", screen);
+                Assert.NotEqual(token, Token(app));
+                Assert.NotNull(Token(app));
+
+                Assert.StartsWith("== DropboxActivity", Do(app, "menu up", "tap No"));
+                Assert.Empty(app.Host.ShowingDialogs);
+                Assert.StartsWith("== MainActivity", Do(app, "back", "tap Logout"));
+                Assert.Null(Token(app));
                 Assert.Empty(app.Host.Crashes);
             }
         }
