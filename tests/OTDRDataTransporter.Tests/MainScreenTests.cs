@@ -35,46 +35,31 @@ namespace OTDRDataTransporter.Tests
 
         static T OnUi<T>(AndroidHost host, Func<Android.App.Activity, T> f) => host.Run(() => f(host.CurrentActivity));
 
-        // A1: permissions are requested first; started on the card's Wi-Fi, the main screen names the card and lists its root.
-        [Fact]
-        public void StartListsTheCardsRoot()
-        {
-            using (var app = new AppHost())
-            {
-                app.CardFile("DCIM/trace1.sor", new byte[] { 1 });
-                app.CardFile("top.pdf", new byte[] { 2 });
-
-                app.Host.Start();
-                string screen = app.Host.Screen();
-
-                Assert.StartsWith("== MainActivity \"FlashAir connected\"", screen);
-                Assert.Contains("DCIM", screen);
-                Assert.Contains("top.pdf", screen);
-                foreach (string p in new[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage, Android.Manifest.Permission.AccessCoarseLocation })
-                    Assert.Equal(Permission.Granted, OnUi(app.Host, a => a.CheckSelfPermission(p)));
-            }
-        }
-
-        // A1: each joined access point is reached at its own address: the card as "flashair", the tester at
-        // the DHCP server address, an unknown vendor at the DHCP server address once op=104 answers there.
+        // A1: permissions are requested, then the device of the joined access point is found at its own address
+        // (the card as "flashair", the tester at the DHCP server address, an unknown vendor there once op=104
+        // answers), the title names it and its root is listed.
         [Theory]
         [InlineData("flashair_standin", "flashair", "FlashAir connected")]
         [InlineData("tester_ap", "127.0.0.1", "AQ1000 connected")]
         [InlineData("office", "127.0.0.3", "AQ1210 connected")]
-        public void StartFindsTheDeviceOfTheJoinedAccessPoint(string ssid, string answeringHost, string title)
+        public void StartListsTheCardsRoot(string ssid, string answeringHost, string title)
         {
             using (var app = new AppHost(ssid))
             using (var card = new CardServer(app.CardRoot, 0, answeringHost))
             {
                 card.Start();
                 app.Settings.Proxy = card.ProxyUrl;
-                app.CardFile("a.sor", new byte[] { 1 });
+                app.CardFile("DCIM/trace1.sor", new byte[] { 1 });
+                app.CardFile("top.pdf", new byte[] { 2 });
 
                 app.Host.Start();
                 string screen = app.Host.Screen();
 
                 Assert.StartsWith("== MainActivity \"" + title + "\"", screen);
-                Assert.Contains("\"a.sor\"", screen);
+                Assert.Contains("\"DCIM\"", screen);
+                Assert.Contains("\"top.pdf\"", screen);
+                foreach (string p in new[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage, Android.Manifest.Permission.AccessCoarseLocation })
+                    Assert.Equal(Permission.Granted, OnUi(app.Host, a => a.CheckSelfPermission(p)));
             }
         }
 
@@ -326,9 +311,11 @@ namespace OTDRDataTransporter.Tests
                 string screen = app.Host.Execute("longtap DCIM");
                 Assert.Contains("== select mode: up | Select all | Deselect all", screen);
                 Assert.Contains("#download_button [Download]  #upload_button [Upload]  #mail_button [Mail]", screen);
-                screen = app.Host.Execute("check notes.txt");
+                Assert.Contains("[x]", Line(app.Host.Execute("check notes.txt"), "notes.txt"));
+                screen = app.Host.Execute("check notes.txt");   // the long-tapped row stays checked
                 Assert.Contains("[x]", Line(screen, "DCIM"));
-                Assert.Contains("[x]", Line(screen, "notes.txt"));
+                Assert.Contains("[ ]", Line(screen, "notes.txt"));
+                Assert.Contains("#download_button [Download]  #upload_button [Upload]  #mail_button [Mail]", screen);
 
                 screen = app.Host.Execute("menu Deselect all");
                 Assert.DoesNotContain("[x]", screen);
