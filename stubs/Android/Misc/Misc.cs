@@ -46,29 +46,6 @@ namespace Android.Text
     }
 }
 
-namespace Android.Text.Method
-{
-    /// <summary>Shows a password's characters as dots.</summary>
-    public class PasswordTransformationMethod
-    {
-        public static PasswordTransformationMethod Instance { get; } = new PasswordTransformationMethod();
-    }
-}
-
-namespace Android.Provider
-{
-    public static class Settings
-    {
-        public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
-        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
-    }
-}
-
-namespace Android.Views.Animations
-{
-    public abstract class Animation { }
-}
-
 namespace Android.Runtime
 {
     /// <summary>Marks an enum parameter generated from Java int constants (no effect).</summary>

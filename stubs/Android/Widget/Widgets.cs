@@ -150,20 +150,6 @@ namespace Android.Widget
         }
     }
 
-    public class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context) : base(context) { }
-        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-    }
-
     public class HorizontalScrollView : FrameLayout
     {
         public HorizontalScrollView(Context context) : base(context) { }
