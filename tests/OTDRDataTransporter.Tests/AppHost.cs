@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Android.Host;
 using FlashAirCard;
+using Xunit;
 
 namespace OTDRDataTransporter.Tests
 {
@@ -37,6 +38,15 @@ namespace OTDRDataTransporter.Tests
                 DataDir = CardFixture.TempDir("phone"),
             };
             Host = new AndroidHost(typeof(OTDR_Data_Transporter.Droid.MainActivity).Assembly, new Device(Settings));
+        }
+
+        /// <summary>Runs host commands as typed at the launcher; returns the screen after the last one.</summary>
+        public string Do(params string[] commands)
+        {
+            string screen = null;
+            foreach (string command in commands) screen = Host.Execute(command);
+            Assert.Empty(Host.Crashes);
+            return screen;
         }
 
         public string CardFile(string path, byte[] bytes)

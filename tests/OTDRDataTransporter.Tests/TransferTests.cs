@@ -33,13 +33,6 @@ namespace OTDRDataTransporter.Tests
             return app;
         }
 
-        static string Do(AppHost app, params string[] commands)
-        {
-            string screen = null;
-            foreach (string command in commands) screen = app.Host.Execute(command);
-            return screen;
-        }
-
         static string Phone(AppHost app, string path) => Path.Combine(app.Settings.DataDir, "sdcard", path);
 
         static string Temp(AppHost app, string path = "") =>
@@ -80,13 +73,13 @@ namespace OTDRDataTransporter.Tests
                 Directory.CreateDirectory(Phone(app, "Download"));
                 app.Host.Start();
 
-                string screen = Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Download");
+                string screen = app.Do("tap DCIM", "check RUN1", "check trace1.sor", "tap Download");
                 Assert.StartsWith("== InternalStorageActivity", screen);
                 Assert.Contains("[Save here]", screen);
                 Assert.DoesNotContain("[Save here] [disabled]", screen);
-                Assert.Contains("== dialog \"Confirm\"", Do(app, "tap Download", "tap Save here"));
+                Assert.Contains("== dialog \"Confirm\"", app.Do("tap Download", "tap Save here"));
 
-                screen = Do(app, "tap OK");
+                screen = app.Do("tap OK");
                 AssertCopied(app, Phone(app, "Download"));
                 Assert.Contains("\"RUN1\"", screen);
                 Assert.Contains("\"trace1.sor\"", screen);
@@ -102,17 +95,17 @@ namespace OTDRDataTransporter.Tests
             using (AppHost app = NewApp())
             {
                 app.Host.Start();
-                Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Download", "tap Save here");
+                app.Do("tap DCIM", "check RUN1", "check trace1.sor", "tap Download", "tap Save here");
 
                 File.Delete(Path.Combine(app.CardRoot, "DCIM/RUN1/b.jpg"));
-                string screen = Do(app, "tap OK");
+                string screen = app.Do("tap OK");
                 Assert.Contains("== dialog \"Storage error\"", screen);
                 Assert.Contains("\"RUN1\"", screen);
                 Assert.True(Directory.Exists(Phone(app, "RUN1")));
                 Assert.False(File.Exists(Phone(app, "trace1.sor")));
 
                 app.Card.Dispose();
-                screen = Do(app, "tap OK", "tap Save here");
+                screen = app.Do("tap OK", "tap Save here");
                 Assert.Contains("== dialog \"Storage error\"", screen);
                 Assert.DoesNotContain("\"Confirm\"", screen);
                 Assert.Empty(app.Host.Crashes);
@@ -132,24 +125,24 @@ namespace OTDRDataTransporter.Tests
                 SorBuilder.WithoutVendorBlock().WriteTo(Phone(app, "Pictures/bad.sor"));
                 app.Host.Start();
 
-                string screen = Do(app, "menu Internal storage");
+                string screen = app.Do("menu Internal storage");
                 Assert.StartsWith("== InternalStorageActivity", screen);
                 Assert.Contains("[Save here] [disabled]", screen);
-                Assert.Contains("Path:" + Phone(app, "Pictures"), Do(app, "tap Pictures"));
-                Assert.Contains("outside the app: android.intent.action.VIEW image/* " + Provider + "Pictures/p.png", Do(app, "tap p.png"));
-                Assert.Contains("outside the app: android.intent.action.VIEW application/pdf " + Provider + "Pictures/r.pdf", Do(app, "tap r.pdf"));
-                Assert.StartsWith("== WaveformActivity", Do(app, "tap t.sor"));
-                Assert.StartsWith("== InternalStorageActivity", Do(app, "back"));
-                Assert.Contains("== dialog \"Unsupported file\"", Do(app, "tap bad.sor"));
+                Assert.Contains("Path:" + Phone(app, "Pictures"), app.Do("tap Pictures"));
+                Assert.Contains("outside the app: android.intent.action.VIEW image/* " + Provider + "Pictures/p.png", app.Do("tap p.png"));
+                Assert.Contains("outside the app: android.intent.action.VIEW application/pdf " + Provider + "Pictures/r.pdf", app.Do("tap r.pdf"));
+                Assert.StartsWith("== WaveformActivity", app.Do("tap t.sor"));
+                Assert.StartsWith("== InternalStorageActivity", app.Do("back"));
+                Assert.Contains("== dialog \"Unsupported file\"", app.Do("tap bad.sor"));
 
-                screen = Do(app, "tap OK", "back");
+                screen = app.Do("tap OK", "back");
                 Assert.Contains("Path:" + Phone(app, "") + "\"", screen);
                 Assert.DoesNotContain("p.png", screen);
-                Assert.Contains("== dialog \"New folder\"", Do(app, "tap New folder"));
-                screen = Do(app, "type \"folder name\" Mine", "tap OK");
+                Assert.Contains("== dialog \"New folder\"", app.Do("tap New folder"));
+                screen = app.Do("type \"folder name\" Mine", "tap OK");
                 Assert.Contains("\"Mine\"", screen);
                 Assert.True(Directory.Exists(Phone(app, "Mine")));
-                Assert.StartsWith("== MainActivity", Do(app, "back"));
+                Assert.StartsWith("== MainActivity", app.Do("back"));
                 Assert.Empty(app.Host.Crashes);
             }
         }
@@ -164,7 +157,7 @@ namespace OTDRDataTransporter.Tests
                 Directory.CreateDirectory(Temp(app, "mail/old"));
                 File.WriteAllText(Temp(app, "mail/old/stale.txt"), "x");
 
-                string screen = Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Mail");
+                string screen = app.Do("tap DCIM", "check RUN1", "check trace1.sor", "tap Mail");
                 Assert.Contains("== outside the app: android.intent.action.SEND message/rfc822 ", screen);
                 Assert.Contains(MailStream + "transportData.zip", screen);
                 Assert.False(Directory.Exists(Temp(app, "mail/old")));
@@ -186,13 +179,13 @@ namespace OTDRDataTransporter.Tests
             {
                 Directory.CreateDirectory(Path.Combine(app.CardRoot, "EMPTY"));
                 app.Host.Start();
-                Assert.Contains(MailStream + "mail/top.pdf", Do(app, "check top.pdf", "tap Mail"));
-                Assert.Contains(MailStream + "transportData.zip", Do(app, "menu up", "check EMPTY", "tap Mail"));
+                Assert.Contains(MailStream + "mail/top.pdf", app.Do("check top.pdf", "tap Mail"));
+                Assert.Contains(MailStream + "transportData.zip", app.Do("menu up", "check EMPTY", "tap Mail"));
                 using (ZipArchive zip = ZipFile.OpenRead(Temp(app, "transportData.zip")))
                     Assert.Equal(new[] { "EMPTY/" }, zip.Entries.Select(e => e.FullName));
 
                 app.Card.Dispose();
-                string screen = Do(app, "tap Mail");
+                string screen = app.Do("tap Mail");
                 Assert.Contains("== dialog \"Error\"", screen);
                 Assert.DoesNotContain("outside the app", screen);
                 Assert.Empty(app.Host.Crashes);
@@ -208,29 +201,29 @@ namespace OTDRDataTransporter.Tests
             {
                 string drive = Drive();
                 app.Host.Start();
-                Do(app, "tap flashair_standin", "type password 12345678", "tap OK");
+                app.Do("tap flashair_standin", "type password 12345678", "tap OK");
 
-                string screen = Do(app, "tap DCIM", "check RUN1", "check trace1.sor", "tap Upload");
+                string screen = app.Do("tap DCIM", "check RUN1", "check trace1.sor", "tap Upload");
                 AssertCopied(app, Temp(app));
                 Assert.Contains("== dialog \"Select Wi-Fi\"", screen);
-                screen = Do(app, "tap office", "type password officepass", "tap Connect");
+                screen = app.Do("tap office", "type password officepass", "tap Connect");
                 Assert.Equal("\"office\"", Wifi(app).ConnectionInfo.SSID);
                 Assert.StartsWith("== DropboxActivity", screen);
                 Assert.Contains("\"readme.txt\"", screen);
                 Assert.NotNull(Token(app));
 
-                Assert.Contains("Path:/Reports", Do(app, "tap Reports"));
-                Assert.Contains("\"Run\"", Do(app, "tap New folder", "type \"folder name\" Run", "tap OK"));
-                Assert.Contains("== dialog \"Confirm\"", Do(app, "tap Upload"));
-                screen = Do(app, "tap OK");
+                Assert.Contains("Path:/Reports", app.Do("tap Reports"));
+                Assert.Contains("\"Run\"", app.Do("tap New folder", "type \"folder name\" Run", "tap OK"));
+                Assert.Contains("== dialog \"Confirm\"", app.Do("tap Upload"));
+                screen = app.Do("tap OK");
                 AssertCopied(app, Path.Combine(drive, "Reports"));
                 Assert.True(Directory.Exists(Path.Combine(drive, "Reports/Run")));
                 Assert.Contains("\"RUN1\"", screen);
                 Assert.False(Directory.Exists(Path.Combine(drive, "RUN1")) || File.Exists(Path.Combine(drive, "trace1.sor")));
 
-                Assert.Contains("Path:\"", Do(app, "back"));
-                Assert.Contains("== dialog \"Confirm\": \"Log out of Dropbox before closing?\"", Do(app, "back"));
-                screen = Do(app, "tap Stay logged in");
+                Assert.Contains("Path:\"", app.Do("back"));
+                Assert.Contains("== dialog \"Confirm\": \"Log out of Dropbox before closing?\"", app.Do("back"));
+                screen = app.Do("tap Stay logged in");
                 Assert.StartsWith("== MainActivity \"FlashAir connected\"", screen);
                 Assert.Contains("Path:/DCIM\"", screen);
                 Assert.Contains("\"trace1.sor\"", screen);
@@ -249,18 +242,18 @@ namespace OTDRDataTransporter.Tests
             {
                 Drive();
                 app.Host.Start();
-                Do(app, "check top.pdf", "tap Upload", "tap office", "type password officepass", "tap Connect");
+                app.Do("check top.pdf", "tap Upload", "tap office", "type password officepass", "tap Connect");
                 string token = Token(app);
-                Do(app, "back", "tap Stay logged in", "tap flashair_standin", "type password 12345678", "tap OK");
+                app.Do("back", "tap Stay logged in", "tap flashair_standin", "type password 12345678", "tap OK");
 
-                string screen = Do(app, "check top.pdf", "tap Upload");
+                string screen = app.Do("check top.pdf", "tap Upload");
                 Assert.StartsWith("== DropboxActivity", screen);
                 Assert.DoesNotContain("== dialog", screen);
                 Assert.Equal("\"office\"", Wifi(app).ConnectionInfo.SSID);
                 Assert.Equal(token, Token(app));
 
-                Do(app, "back", "tap Stay logged in", "menu Change network", "tap Change target", "type \"IP address\" 127.0.0.1", "tap Connect");
-                screen = Do(app, "check top.pdf", "tap Upload");
+                app.Do("back", "tap Stay logged in", "menu Change network", "tap Change target", "type \"IP address\" 127.0.0.1", "tap Connect");
+                screen = app.Do("check top.pdf", "tap Upload");
                 Assert.StartsWith("== DropboxActivity", screen);
                 Assert.DoesNotContain("== dialog", screen);
                 Assert.Equal("\"flashair_standin\"", Wifi(app).ConnectionInfo.SSID);
@@ -278,26 +271,26 @@ namespace OTDRDataTransporter.Tests
                 string drive = Drive();
                 app.Host.Start();
 
-                string screen = Do(app, "check top.pdf", "tap Upload", "tap Mobile data");
+                string screen = app.Do("check top.pdf", "tap Upload", "tap Mobile data");
                 Assert.StartsWith("== DropboxActivity", screen);
                 Assert.Equal(WifiState.Disabled, Wifi(app).WifiState);
                 string token = Token(app);
 
-                Do(app, "tap Reports");
+                app.Do("tap Reports");
                 Directory.Delete(Path.Combine(drive, "Reports"));
-                screen = Do(app, "menu Refresh");
+                screen = app.Do("menu Refresh");
                 Assert.Contains("#signInBtn [Select Wi-Fi]", screen);
                 Assert.Contains("== dialog", screen);
-                Assert.Contains("\"Select Wi-Fi\"", Do(app, "tap OK", "tap Select Wi-Fi"));
+                Assert.Contains("\"Select Wi-Fi\"", app.Do("tap OK", "tap Select Wi-Fi"));
 
-                screen = Do(app, "tap Mobile data", "menu Logout", "tap OK");
+                screen = app.Do("tap Mobile data", "menu Logout", "tap OK");
                 Assert.Contains("\"readme.txt\"", screen);
                 Assert.NotEqual(token, Token(app));
                 Assert.NotNull(Token(app));
 
-                Assert.StartsWith("== DropboxActivity", Do(app, "menu up", "tap No"));
+                Assert.StartsWith("== DropboxActivity", app.Do("menu up", "tap No"));
                 Assert.Empty(app.Host.ShowingDialogs);
-                Assert.StartsWith("== MainActivity", Do(app, "back", "tap Logout"));
+                Assert.StartsWith("== MainActivity", app.Do("back", "tap Logout"));
                 Assert.Null(Token(app));
                 Assert.Empty(app.Host.Crashes);
             }
