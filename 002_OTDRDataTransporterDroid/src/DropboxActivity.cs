@@ -483,12 +483,14 @@ namespace OTDR_Data_Transporter.Droid
 
             Dictionary<string, bool> fileList = null;
             bool isSuccess = true;
+            // A second sign-in may replace m_fileManager while this listing runs.
+            FileManager fileManager = m_fileManager;
 
             try
             {
                 fileList = await Task.Run(() =>
                 {
-                    return m_fileManager.getFileList(dirPath);
+                    return fileManager.getFileList(dirPath);
                 });
             }
             catch (AggregateException e)
@@ -508,7 +510,7 @@ namespace OTDR_Data_Transporter.Droid
                 {
                     Android.Graphics.Bitmap image;
 
-                    if (true == m_fileManager.getIsDir(item.Key))
+                    if (true == fileManager.getIsDir(item.Key))
                     {
                         image =
                         Android.Graphics.BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.factory);
@@ -558,7 +560,7 @@ namespace OTDR_Data_Transporter.Droid
                 var adapter = new StorageFileListAdapter(this, 0, datas);
                 m_fileList.Adapter = adapter;
 
-                m_path.Text = "Path:" + m_fileManager.currentDir;
+                m_path.Text = "Path:" + fileManager.currentDir;
             }
             else
             {
