@@ -33,6 +33,8 @@ namespace Dropbox.Api.Files
     public class ListFolderResult
     {
         public IList<Metadata> Entries { get; set; }
+        public bool HasMore { get; set; }
+        public string Cursor { get; set; }
     }
 
     public class CreateFolderArg
@@ -77,10 +79,27 @@ namespace Dropbox.Api.Files
             return Path.Combine(Root, path.TrimStart('/'));
         }
 
+        // Entries handed out by one listing call; a longer listing goes on through its cursor.
+        const int PageSize = 500;
+
         /// <summary>
-        /// Lists a folder's entries ("" is the root); a missing folder throws.
+        /// Lists a folder's entries ("" is the root), one page a call; a missing folder throws.
         /// </summary>
         public Task<ListFolderResult> ListFolderAsync(string path, bool recursive = false, bool includeMediaInfo = false, bool includeDeleted = false, bool includeHasExplicitSharedMembers = false)
+        {
+            return ListPage(path, recursive, 0);
+        }
+
+        /// <summary>
+        /// The next page of a listing; the cursor is "start|recursive|path".
+        /// </summary>
+        public Task<ListFolderResult> ListFolderContinueAsync(string cursor)
+        {
+            string[] parts = cursor.Split('|', 3);
+            return ListPage(parts[2], bool.Parse(parts[1]), int.Parse(parts[0]));
+        }
+
+        Task<ListFolderResult> ListPage(string path, bool recursive, int start)
         {
             return Task.Run(() =>
             {
@@ -97,7 +116,14 @@ namespace Dropbox.Api.Files
                         PathDisplay = "/" + Path.GetRelativePath(Root, e.FullName).Replace(Path.DirectorySeparatorChar, '/'),
                         IsFolder = e is DirectoryInfo,
                     });
-                return new ListFolderResult { Entries = entries.ToList() };
+                var all = entries.OrderBy(e => e.PathDisplay, StringComparer.Ordinal).ToList();
+                int next = start + PageSize;
+                return new ListFolderResult
+                {
+                    Entries = all.Skip(start).Take(PageSize).ToList(),
+                    HasMore = next < all.Count,
+                    Cursor = next + "|" + recursive + "|" + path,
+                };
             });
         }
 
@@ -112,6 +138,14 @@ namespace Dropbox.Api.Files
                 }
                 Directory.CreateDirectory(dir);
             }, callback, callbackState);
+        }
+
+        /// <summary>
+        /// Ends an upload: throws what made it fail (the uploaded file's metadata is not kept).
+        /// </summary>
+        public void EndUpload(IAsyncResult asyncResult)
+        {
+            ((Task)asyncResult).GetAwaiter().GetResult();
         }
 
         public IAsyncResult BeginUpload(string path, WriteMode mode, bool autorename, DateTime? clientModified, bool mute, Stream body, AsyncCallback callback, object callbackState = null)

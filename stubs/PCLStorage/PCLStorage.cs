@@ -10,6 +10,7 @@ namespace PCLStorage
     public enum CreationCollisionOption
     {
         OpenIfExists,
+        ReplaceExisting,
     }
 
     public enum FileAccess
@@ -88,20 +89,21 @@ namespace PCLStorage
             return Task.FromResult<IFolder>(new LocalFolder(path));
         }
 
+        // ReplaceExisting starts the file anew; OpenIfExists keeps an existing one as it is.
         public Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option)
         {
             string path = System.IO.Path.Combine(Path, desiredName);
-            if (!File.Exists(path))
+            if (option == CreationCollisionOption.ReplaceExisting || !File.Exists(path))
             {
                 File.WriteAllBytes(path, new byte[0]);
             }
             return Task.FromResult<IFile>(new LocalFile(path));
         }
 
+        // The deletion runs off the caller's thread and ends with the returned task.
         public Task DeleteAsync()
         {
-            Directory.Delete(Path, true);
-            return Task.CompletedTask;
+            return Task.Run(() => Directory.Delete(Path, true));
         }
     }
 

@@ -39,6 +39,9 @@ namespace OTDRDataTransporter.Tests
             Assert.Equal("flashair_standin", flashAir.Command.NetworkSSID);
             Assert.Equal("12345678", flashAir.Command.NetworkPassword);
             Assert.Equal(TimeSpan.FromMinutes(5), flashAir.Command.DeviceTimeout);
+            var stream = new MemoryStream();
+            flashAir.GetFile(flashAir.Command.FileList("/DCIM").Single(f => f.Name == "trace1.sor")).CopyTo(stream);
+            Assert.Equal(new byte[] { 1, 2, 3 }, stream.ToArray());
         }
 
         // L3: config.cgi keeps the new values only with the right master code.
@@ -76,6 +79,8 @@ namespace OTDRDataTransporter.Tests
             var root = accessor.getFileList("");
             Assert.True(root["DCIM"].isDir);
             Assert.False(root["top.pdf"].isDir);
+            Assert.Equal("/top.pdf", root["top.pdf"].path);
+            Assert.Equal(8, accessor.getFileToMemory(root["top.pdf"].path).Length);
             var tree = accessor.GetFileTree("/DCIM");
             Assert.Equal(new[] { "/DCIM/RUN1", "/DCIM/RUN1/b.jpg", "/DCIM/trace1.sor" }, tree.Select(f => f.path));
             Assert.Equal(new byte[] { 1, 2, 3 }, accessor.getFileToMemory("/DCIM/trace1.sor"));
@@ -139,6 +144,8 @@ namespace OTDRDataTransporter.Tests
             Assert.Equal(Path.Combine(root, "b.pdf"), list["b.pdf"].path);
             Assert.Equal(new[] { "RUN1", "a.sor", "b.pdf" }, accessor.GetFileTree(root).Select(f => f.name));
             Assert.Equal(new byte[] { 7, 8 }, accessor.getFileToMemory(Path.Combine(root, "RUN1", "a.sor")));
+            Assert.True(accessor.saveFile(new byte[] { 6 }, Path.Combine(root, "RUN1"), "a.sor"));
+            Assert.Equal(new byte[] { 6 }, accessor.getFileToMemory(Path.Combine(root, "RUN1", "a.sor")));
 
             Assert.True(accessor.deleteFolder(Path.Combine(root, "RUN1")));
             Assert.False(Directory.Exists(Path.Combine(root, "RUN1")));
@@ -162,6 +169,11 @@ namespace OTDRDataTransporter.Tests
             Assert.Equal(new[] { "/OTDR", "/OTDR/a (1).sor", "/OTDR/a.sor" }, accessor.GetFileTree("").Select(f => f.path).OrderBy(p => p));
             Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(Path.Combine(root, "OTDR", "a.sor")));
             Assert.ThrowsAny<Exception>(() => accessor.getFileList("/missing"));
+            Assert.False(accessor.saveFile(new byte[] { 3 }, "/missing", "a.sor"));
+
+            // A folder longer than one page of the drive's listing is listed whole.
+            for (int i = 0; i < 600; i++) File.WriteAllBytes(Path.Combine(root, "OTDR", i + ".sor"), new byte[0]);
+            Assert.Equal(602, accessor.getFileList("/OTDR").Count);
         }
 
         // L5: browsing with FileManager, and the zip of a folder.

@@ -146,6 +146,13 @@ namespace OTDRDataTransporter.Tests
             Assert.Equal(new[] { 0.5, 45.0, 0.5, "REFLECTANCE" as object }, Fields(events[0]));
             Assert.Equal(new[] { 0.2, 50.0, 1.7, "SPLICE_LOSS_PLUS" as object }, Fields(events[1]));
             Assert.False(w.eventList.isStartPoint);
+
+            // The user offset is the reference point here too.
+            SorBuilder b = SorBuilder.RefEventWithThreeEvents();
+            b.UserOffset = b.TimeAt(5);
+            CWaveform offset = Waveform(b);
+            Assert.Equal(5, offset.eventList.refPointIndex);
+            Assert.Equal(K * 5000 / 1.468, offset.refelencePointDistance, 9);
         }
 
         [Fact]

@@ -30,12 +30,15 @@ namespace FlashAirClient
         /// <returns>返された HTTP 応答データ。</returns>
         protected HttpResponseMessage GetResponse(string url)
         {
-            var client = new HttpClient();
-            // timeOut is in milliseconds and must be positive, because HttpClient rejects a zero
-            // timeout; FlashAir sets it before handing out an instance.
-            client.Timeout = TimeSpan.FromMilliseconds(timeOut);
-            // Blocks the calling thread until the response headers arrive or the timeout expires.
-            return client.GetAsync(url).Result;
+            using (var client = new HttpClient())
+            {
+                // timeOut is in milliseconds and must be positive, because HttpClient rejects a zero
+                // timeout; FlashAir sets it before handing out an instance.
+                client.Timeout = TimeSpan.FromMilliseconds(timeOut);
+                // Blocks the calling thread until the whole response is read or the timeout
+                // expires, so the content outlives the client.
+                return client.GetAsync(url).Result;
+            }
         }
 
         /// <summary>
@@ -71,7 +74,7 @@ namespace FlashAirClient
             foreach (var item in qs)
             {
                 url += separator;
-                url += Uri.EscapeUriString(item.Key) + "=" + Uri.EscapeUriString(item.Value);
+                url += Uri.EscapeDataString(item.Key) + "=" + Uri.EscapeDataString(item.Value);
                 separator = "&";
             }
 

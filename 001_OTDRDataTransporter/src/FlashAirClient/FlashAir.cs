@@ -103,8 +103,10 @@ namespace FlashAirClient
         {
             using (var client = new HttpClient())
             {
+                client.Timeout = TimeSpan.FromMilliseconds(timeOut);
                 var uri = new Uri(new Uri(BaseUrl), path);
-                return client.GetStreamAsync(uri).Result;
+                // Read whole, so the stream stays readable after the client is disposed.
+                return new MemoryStream(client.GetByteArrayAsync(uri).Result);
             }
         }
 
@@ -115,7 +117,7 @@ namespace FlashAirClient
         /// <returns></returns>
         public Stream GetFile(FileInfo file)
         {
-            return GetFile(file.Directory + file.Name);
+            return GetFile(file.Directory.TrimEnd('/') + "/" + file.Name);
         }
 
         /// <summary>

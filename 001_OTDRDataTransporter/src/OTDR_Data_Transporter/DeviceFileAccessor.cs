@@ -24,7 +24,7 @@ namespace OTDR_Data_Transporter
             IFolder folder = FileSystem.Current.GetFolderFromPathAsync(folderPath).Result;
             try
             {
-                folder.DeleteAsync();
+                folder.DeleteAsync().Wait();
             }
             catch
             {
@@ -88,7 +88,7 @@ namespace OTDR_Data_Transporter
         public byte[] getFileToMemory(string path)
         {
             IFile file = FileSystem.Current.GetFileFromPathAsync(path).Result;
-            Stream stream = file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite).Result;
+            using Stream stream = file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite).Result;
             MemoryStream stream2 = new MemoryStream();
             // The buffer is sized to the file, so usually one read fills it. A zero-length file
             // makes Read return 0 at once and gives an empty array.
@@ -132,10 +132,10 @@ namespace OTDR_Data_Transporter
             bool isSuceess = false;
             IFolder filePath = FileSystem.Current.GetFolderFromPathAsync(storagePath).Result;
             // Errors in locating the folder or opening the file are thrown, not turned into false;
-            // only the write itself is inside the try.
+            // only the write itself is inside the try. An existing file is replaced.
             if (filePath != null)
             {
-                using (BinaryWriter writer = new BinaryWriter(filePath.CreateFileAsync(fileName, CreationCollisionOption.OpenIfExists).Result.OpenAsync(PCLStorage.FileAccess.ReadAndWrite).Result))
+                using (BinaryWriter writer = new BinaryWriter(filePath.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting).Result.OpenAsync(PCLStorage.FileAccess.ReadAndWrite).Result))
                 {
                     try
                     {

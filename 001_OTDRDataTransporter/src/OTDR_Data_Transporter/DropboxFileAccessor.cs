@@ -60,10 +60,16 @@ namespace OTDR_Data_Transporter
         public Dictionary<string, FileInfomation> getFileList(string path)
         {
             // Only direct children are listed here; GetFileTree expands subfolders. Blocks until
-            // the call returns.
+            // the call returns, and fetches the further pages of a long listing.
             ListFolderResult result = m_client.Files.ListFolderAsync(path, false, false, false, false).Result;
             Dictionary<string, FileInfomation> fileInfos = new Dictionary<string, FileInfomation>();
-            foreach (Metadata file in result.Entries)
+            List<Metadata> entries = new List<Metadata>(result.Entries);
+            while (result.HasMore)
+            {
+                result = m_client.Files.ListFolderContinueAsync(result.Cursor).Result;
+                entries.AddRange(result.Entries);
+            }
+            foreach (Metadata file in entries)
             {
                 FileInfomation info = new FileInfomation();
                 info.name = file.Name;
@@ -168,22 +174,27 @@ namespace OTDR_Data_Transporter
             bool isSuceess = false;
 
             bool endFlag = false;
-            // Same wait as makeFolder: 50 polls of 100 ms, about 5 seconds.
-            int TIME_OUT_VAL = 50;
             var newPath = storagePath + "/" + fileName;
             // The stream wraps the array without copying it.
             MemoryStream stream = new MemoryStream(file);
             // With the default write mode and autorename set to true, an upload to a name that
             // already exists is stored under a renamed path instead of replacing the file.
-            m_client.Files.BeginUpload(newPath, null, true, null, false, stream, (sender) => { endFlag = true; }, null);
-            for (int i = 0; i < TIME_OUT_VAL; i++)
+            // EndUpload throws what the server rejected; the wait lasts as long as the upload.
+            m_client.Files.BeginUpload(newPath, null, true, null, false, stream, (result) =>
+            {
+                try
+                {
+                    m_client.Files.EndUpload(result);
+                    isSuceess = true;
+                }
+                catch
+                {
+                }
+                endFlag = true;
+            }, null);
+            while (!endFlag)
             {
                 Task.Delay(100).Wait();
-                if (endFlag)
-                {
-                    isSuceess = true;
-                    break;
-                }
             }
             return isSuceess;
         }

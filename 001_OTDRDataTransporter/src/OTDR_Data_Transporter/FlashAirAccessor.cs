@@ -60,9 +60,8 @@ namespace OTDR_Data_Transporter
             {
                 FileInfomation fileInfo = new FileInfomation();
                 fileInfo.name = f.Name;
-                // The path is built by plain joining, so a root "/" gives "//name". GetFileTree
-                // feeds this path back into getFileList.
-                fileInfo.path = fileName + "/" + f.Name;   /* relative path*/
+                // The root "/" gives "/name". GetFileTree feeds this path back into getFileList.
+                fileInfo.path = fileName.TrimEnd('/') + "/" + f.Name;   /* relative path*/
                 fileInfo.time = f.Time.ToString();
                 fileInfo.isDir = (f.Attributes & FileAttribute.Directory) == FileAttribute.Directory;
 
@@ -122,9 +121,9 @@ namespace OTDR_Data_Transporter
                 }
                 else
                 {
-                    // Any other base URL goes through filedownload.cgi, with the path appended as
-                    // it is, without escaping.
-                    uri = new Uri(new Uri(m_url), "filedownload.cgi?file=" + path);
+                    // Any other base URL goes through filedownload.cgi, with the path escaped as a
+                    // query value.
+                    uri = new Uri(new Uri(m_url), "filedownload.cgi?file=" + Uri.EscapeDataString(path));
                 }
 
                 /* HTTP get */

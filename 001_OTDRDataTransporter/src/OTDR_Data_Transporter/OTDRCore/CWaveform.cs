@@ -82,7 +82,7 @@ namespace OTDR_Data_Transporter.OTDRCore
         public List<OxyPlot.DataPoint> waveData { get; set; }
         public CEventList eventList { get; set; }
         /// <summary>
-        /// Set only when the first point is neither StartPoint nor RefEvent.
+        /// Set from the user offset unless the first point is StartPoint.
         /// </summary>
         public double refelencePointDistance { get; set; }
 

@@ -147,6 +147,8 @@ namespace OTDR_Data_Transporter.OTDRCore
 
                 waveform.eventList.refEvent = tmpEvent;
                 waveform.eventList.events.Add(tmpEvent);
+                waveform.eventList.refPointIndex = refPointIndex;
+                waveform.refelencePointDistance = refelencePointDistance;
             }
             else
             {
@@ -441,8 +443,8 @@ namespace OTDR_Data_Transporter.OTDRCore
             }
             else
             {
-                // Runs whenever there is no start point, including when refEvent was never set,
-                // which then throws.
+                // Runs whenever there is no start point; without a reference event the default
+                // empty refEvent is rescaled.
                 eventList.refPointIndex = (int)(eventList.refPointIndex / (double)rasterSize);
                 int tmpDistance = eventList.refEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2];
                 eventList.refEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2_Y2] = (int)(tmpDistance / (double)rasterSize);
