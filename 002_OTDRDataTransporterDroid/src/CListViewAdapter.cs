@@ -112,12 +112,12 @@ namespace OTDR_Data_Transporter.Droid
         }
 
         /// <summary>
-        /// GetChildAt takes an index among the visible children, not an adapter position, so this
-        /// only lines up when the list is scrolled to the top.
+        /// GetChildAt takes an index among the visible children, so the position is taken relative
+        /// to the first visible one.
         /// </summary>
         public void Update(int position)
         {
-            View view = m_listView.GetChildAt(position);
+            View view = m_listView.GetChildAt(position - m_listView.FirstVisiblePosition);
             m_listView.Adapter.GetView(position, view, m_listView);
         }
 

@@ -140,7 +140,7 @@ namespace OTDR_Data_Transporter.Droid
 
         public void Update(int position)
         {
-            View view = m_gridView.GetChildAt(position);
+            View view = m_gridView.GetChildAt(position - m_gridView.FirstVisiblePosition);
             m_gridView.Adapter.GetView(position, view, m_gridView);
         }
 

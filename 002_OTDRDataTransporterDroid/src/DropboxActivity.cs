@@ -67,8 +67,8 @@ namespace OTDR_Data_Transporter.Droid
             // disabled until CompletedAuthenticationSession enables them.
             this.SetNormalLayout();
 
-            // Without extras the transport fields keep their defaults. ExecuteStartUpTask still
-            // reads Intent.Extras, though.
+            // Without extras the transport fields keep their defaults, and no network change is
+            // made.
             if (Intent.Extras != null)
             {
                 m_transportFilesDir = Intent.Extras.GetString("currentDir");
@@ -102,8 +102,8 @@ namespace OTDR_Data_Transporter.Droid
 
                 // As in InternalStorageActivity: "<dir>/A/x.sor" with name "x.sor" goes to
                 // currentDir + "/A".
-                string infoPath = (transportFilesDir != "") ? info.path.Replace(transportFilesDir, "") : info.path;
-                string storagePath = m_fileManager.currentDir + infoPath.Replace("/" + info.name, "");
+                string infoPath = (transportFilesDir != "") ? info.path.Substring(transportFilesDir.Length) : info.path;
+                string storagePath = m_fileManager.currentDir + infoPath.Substring(0, infoPath.LastIndexOf('/'));
 
                 // Each transfer runs off the UI thread. Awaiting inside the loop keeps uploads
                 // sequential, so the progress count matches the files done.
@@ -139,7 +139,7 @@ namespace OTDR_Data_Transporter.Droid
         /// </summary>
         private async void ExecuteStartUpTask()
         {
-            if (Intent.Extras.GetBoolean("isNeedConnectionChange"))
+            if (Intent.Extras?.GetBoolean("isNeedConnectionChange") == true)
             {
                 WifiNetworkManager wifiNetworkManager = new WifiNetworkManager();
 
@@ -789,7 +789,11 @@ namespace OTDR_Data_Transporter.Droid
             switch (item.ItemId)
             {
                 case (int)AC_MENU.reload:
-                    ExecuteChangeDir(m_fileManager.currentDir);
+                    // Before a sign-in there is no folder to reload.
+                    if (m_fileManager != null)
+                    {
+                        ExecuteChangeDir(m_fileManager.currentDir);
+                    }
                     break;
                 case (int)AC_MENU.change_account:
                     this.ExecuteLogout();

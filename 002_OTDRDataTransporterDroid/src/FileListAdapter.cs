@@ -13,14 +13,14 @@ namespace OTDR_Data_Transporter.Droid
     {
         private readonly LayoutInflater m_layoutInflater;
         private Context m_context;
-        private List<View> m_convertViewList;
+        private Dictionary<int, View> m_convertViewList;
 
 
         public FAFileListAdapter(Context context, int rid, IList<ListItem> list) : base(context, rid, list)
         {
             m_layoutInflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             m_context = context;
-            m_convertViewList = new List<View>();
+            m_convertViewList = new Dictionary<int, View>();
         }
 
         /// <summary>
@@ -32,16 +32,15 @@ namespace OTDR_Data_Transporter.Droid
             ListItem item = GetItem(position);
 
             View view;
-            // Views are added in order, so this assumes positions are first requested in
-            // increasing order from 0. Skipping one would store a view at the wrong position.
-            if (m_convertViewList.Count <= position)
+            // Views are kept by position, whatever order the positions are first requested in.
+            if (!m_convertViewList.ContainsKey(position))
             {
                 view = m_layoutInflater.Inflate(Resource.Layout.FileListElement, null);
                 TextCheckbox eventCheckbox = view.FindViewById<TextCheckbox>(Resource.Id.checkbox);
                 // The click handler comes from the item at first inflation. If the list contents
                 // change later, that handler stays tied to the row.
                 eventCheckbox.Click += item.clickEvent;
-                m_convertViewList.Add(view);
+                m_convertViewList[position] = view;
             }
             else
             {
@@ -70,14 +69,14 @@ namespace OTDR_Data_Transporter.Droid
     {
         private readonly LayoutInflater m_layoutInflater;
         private Context m_context;
-        private List<View> m_convertViewList;
+        private Dictionary<int, View> m_convertViewList;
 
 
         public FAThumbnailAdapter(Context context, int rid, IList<ListItem> list) : base(context, rid, list)
         {
             m_layoutInflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             m_context = context;
-            m_convertViewList = new List<View>();
+            m_convertViewList = new Dictionary<int, View>();
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
@@ -85,12 +84,12 @@ namespace OTDR_Data_Transporter.Droid
             ListItem item = GetItem(position);
 
             View view;
-            if (m_convertViewList.Count <= position)
+            if (!m_convertViewList.ContainsKey(position))
             {
                 view = m_layoutInflater.Inflate(Resource.Layout.ThumbnailListElement, null);
                 TextCheckbox eventCheckbox = view.FindViewById<TextCheckbox>(Resource.Id.checkbox);
                 eventCheckbox.Click += item.clickEvent;
-                m_convertViewList.Add(view);
+                m_convertViewList[position] = view;
             }
             else
             {
@@ -138,14 +137,14 @@ namespace OTDR_Data_Transporter.Droid
     {
         private readonly LayoutInflater m_layoutInflater;
         private Context m_context;
-        private List<View> m_convertViewList;
+        private Dictionary<int, View> m_convertViewList;
 
 
         public StorageFileListAdapter(Context context, int rid, IList<ListItem> list) : base(context, rid, list)
         {
             m_layoutInflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             m_context = context;
-            m_convertViewList = new List<View>();
+            m_convertViewList = new Dictionary<int, View>();
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
@@ -153,10 +152,10 @@ namespace OTDR_Data_Transporter.Droid
             ListItem item = GetItem(position);
 
             View view;
-            if (m_convertViewList.Count <= position)
+            if (!m_convertViewList.ContainsKey(position))
             {
                 view = m_layoutInflater.Inflate(Resource.Layout.StorageFileListElement, null);
-                m_convertViewList.Add(view);
+                m_convertViewList[position] = view;
             }
             else
             {

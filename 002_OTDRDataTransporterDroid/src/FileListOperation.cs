@@ -108,6 +108,8 @@ namespace OTDR_Data_Transporter.Droid
             var itemText = itemCheckBox.text;
             m_fileManager.fileList[itemText] = true;
             itemCheckBox.item.isChecked = true;
+            itemCheckBox.Checked = true;
+            CheckSelectedFilesNum();
         }
 
         /// <summary>

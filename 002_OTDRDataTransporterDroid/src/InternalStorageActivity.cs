@@ -166,7 +166,7 @@ namespace OTDR_Data_Transporter.Droid
                             return fileTransfer.CreateFileTree(new FlashAirAccessor(url), m_transportFilesDir, m_transportFileList);
                         });
                     }
-                    catch (AggregateException e2)
+                    catch (Exception e2)
                     {
                         var str = e2.Message.ToString();
                     }
@@ -233,59 +233,68 @@ namespace OTDR_Data_Transporter.Droid
             // permission, not as a plain file path.
             var uri = Android.Support.V4.Content.FileProvider.GetUriForFile(this, this.PackageName + ".fileprovider", new Java.IO.File(path));
 
-            switch (extension)
+            // A file that cannot be read or shown ends in the storage error, and the dialog is
+            // dismissed either way.
+            try
             {
-                case ".BMP":
-                case ".JPG":
-                case ".PNG":
-                    {
-                        Intent intent = new Intent(Intent.ActionView);
-                        intent.SetDataAndType(uri, "image/*");
-                        intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission | ActivityFlags.ResetTaskIfNeeded);
-                        this.StartActivity(intent);
-                    }
-                    break;
-                case ".PDF":
-                    {
-                        Intent intent = new Intent(Intent.ActionView);
-                        intent.SetDataAndType(uri, "application/pdf");
-                        intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission | ActivityFlags.ResetTaskIfNeeded);
-                        this.StartActivity(intent);
-                    }
-                    break;
-                
-                case ".SOR":
-                    {
-                        //バックグラウンドでソールファイルのパースおよびwaveformの計算
-                        byte[] data = await Task.Run(() =>
+                switch (extension)
+                {
+                    case ".BMP":
+                    case ".JPG":
+                    case ".PNG":
                         {
-                            // The file read runs in the background; parsing and waveform building
-                            // below run on the UI thread after the await.
-                            return m_fileManager.getFileToMemory(dir + "/" + itemName);
-                        });
-                        CSorVer2 sor = new CSorVer2();
-                        CSorFileReader reader = new CSorFileReader(data);
-                        if (reader.ReadSor(ref sor))
-                        {
-                            CWaveform waveform = new CWaveform();
-                            CWaveformManager manager = new CWaveformManager(sor);
-                            manager.createWaveForm(ref waveform);
-
-                            var intent = new Intent(this, typeof(WaveformActivity));
-                            intent.PutExtra("fileName", itemName);
-                            // The waveform must be stored before WaveformActivity starts because
-                            // that screen reads it from the shared store.
-                            CSorFileDataStore.SetWaveform(waveform);
+                            Intent intent = new Intent(Intent.ActionView);
+                            intent.SetDataAndType(uri, "image/*");
+                            intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission | ActivityFlags.ResetTaskIfNeeded);
                             this.StartActivity(intent);
                         }
-                        else
+                        break;
+                    case ".PDF":
                         {
-                            DisplayErrorMessage(ERROR_TYPE.INCOMPATIBLE_SORFORMAT_ERROR);
+                            Intent intent = new Intent(Intent.ActionView);
+                            intent.SetDataAndType(uri, "application/pdf");
+                            intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission | ActivityFlags.ResetTaskIfNeeded);
+                            this.StartActivity(intent);
                         }
-                    }
-                    break;
-                default:
-                    break;
+                        break;
+                
+                    case ".SOR":
+                        {
+                            //バックグラウンドでソールファイルのパースおよびwaveformの計算
+                            byte[] data = await Task.Run(() =>
+                            {
+                                // The file read runs in the background; parsing and waveform building
+                                // below run on the UI thread after the await.
+                                return m_fileManager.getFileToMemory(dir + "/" + itemName);
+                            });
+                            CSorVer2 sor = new CSorVer2();
+                            CSorFileReader reader = new CSorFileReader(data);
+                            if (reader.ReadSor(ref sor))
+                            {
+                                CWaveform waveform = new CWaveform();
+                                CWaveformManager manager = new CWaveformManager(sor);
+                                manager.createWaveForm(ref waveform);
+
+                                var intent = new Intent(this, typeof(WaveformActivity));
+                                intent.PutExtra("fileName", itemName);
+                                // The waveform must be stored before WaveformActivity starts because
+                                // that screen reads it from the shared store.
+                                CSorFileDataStore.SetWaveform(waveform);
+                                this.StartActivity(intent);
+                            }
+                            else
+                            {
+                                DisplayErrorMessage(ERROR_TYPE.INCOMPATIBLE_SORFORMAT_ERROR);
+                            }
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            }
+            catch (Exception)
+            {
+                DisplayErrorMessage(ERROR_TYPE.CONNECTION_ERROR);
             }
             dialog.Dismiss();
         }
@@ -384,13 +393,13 @@ namespace OTDR_Data_Transporter.Droid
                         // Removes the card's source folder from each path so the folder layout
                         // below it is rebuilt under the current phone folder. Example: dir
                         // "/DCIM", path "/DCIM/A/x.sor", name "x.sor" gives extract_path "/A".
-                        infoPath = info.path.Replace(transportFilesDir, "");
+                        infoPath = info.path.Substring(transportFilesDir.Length);
                     }
                     else
                     {
                         infoPath = info.path;
                     }
-                    string extract_path = infoPath.Replace("/" + info.name, "");
+                    string extract_path = infoPath.Substring(0, infoPath.LastIndexOf('/'));
 
                     // ファイル取得先パス作成＋ファイル名取得
                     string storagePath = m_fileManager.currentDir + extract_path;

@@ -962,7 +962,7 @@ namespace OTDR_Data_Transporter.Droid
                     // connection error below.
                     fileTree = await Task.Run(() => fileTransfer.CreateFileTree(new FlashAirAccessor(accessPointUrl), m_fileListOperation.currentDir, fileList));
                 }
-                catch (AggregateException err)
+                catch (Exception err)
                 {
                     string errorMsg = err.Message.ToString();
                 }
@@ -991,9 +991,8 @@ namespace OTDR_Data_Transporter.Droid
                     if (m_fileListOperation.currentDir != "")
                     {
                         // The current directory prefix is stripped so the temp copy mirrors paths
-                        // relative to it. Replace removes every match of that text, not only the
-                        // leading one.
-                        curPath = info.path.Replace(m_fileListOperation.currentDir, "");
+                        // relative to it.
+                        curPath = info.path.Substring(m_fileListOperation.currentDir.Length);
                     }
                     else
                     {
@@ -1002,7 +1001,7 @@ namespace OTDR_Data_Transporter.Droid
 
                     // Drops the file's own name to leave its parent folder. For example,
                     // "/DCIM/A/x.sor" with currentDir "/DCIM" gives "/A/x.sor" and then "/A".
-                    string path = curPath.Replace("/" + info.name, "");
+                    string path = curPath.Substring(0, curPath.LastIndexOf('/'));
 
                     storagePath = tempDir + path;
 
@@ -1075,7 +1074,7 @@ namespace OTDR_Data_Transporter.Droid
                 {
                     fileTree = await Task.Run(() => fileTransfer.CreateFileTree(new FlashAirAccessor(accessPointUrl), m_fileListOperation.currentDir, fileList));
                 }
-                catch (AggregateException err)
+                catch (Exception err)
                 {
                     string errorMsg = err.Message.ToString();
                 }
@@ -1112,14 +1111,14 @@ namespace OTDR_Data_Transporter.Droid
                     string curPath = "";
                     if (m_fileListOperation.currentDir != "")
                     {
-                        curPath = info.path.Replace(m_fileListOperation.currentDir, "");
+                        curPath = info.path.Substring(m_fileListOperation.currentDir.Length);
                     }
                     else
                     {
                         curPath = info.path;
                     }
 
-                    string path = curPath.Replace("/" + info.name, "");
+                    string path = curPath.Substring(0, curPath.LastIndexOf('/'));
 
                     storagePath = tempDir + path;
 

@@ -434,14 +434,14 @@ namespace OTDR_Data_Transporter.Droid
                     {
                         if (wifiApInfo.NetworkId != networkId)
                         {
-                            // Re-enables the others without disabling them again, so they remain
-                            // available after this session.
-                            wifiManager.EnableNetwork(wifiApInfo.NetworkId, true);
+                            // Re-enables the others without selecting them: disableOthers is
+                            // false, so no connection to them is attempted.
+                            wifiManager.EnableNetwork(wifiApInfo.NetworkId, false);
                         }
                     }
 
                     //指定のWi-Fiへ接続する
-                    wifiManager.EnableNetwork(networkId, false);
+                    wifiManager.EnableNetwork(networkId, true);
 
                     //指定のWi-Fi接続判定
                     var cm = context.GetSystemService(Context.ConnectivityService) as ConnectivityManager;

@@ -310,6 +310,7 @@ namespace OTDRDataTransporter.Tests
 
                 string screen = app.Host.Execute("longtap DCIM");
                 Assert.Contains("== select mode: up | Select all | Deselect all", screen);
+                Assert.Contains("[x]", Line(screen, "DCIM"));
                 Assert.Contains("#download_button [Download]  #upload_button [Upload]  #mail_button [Mail]", screen);
                 Assert.Contains("[x]", Line(app.Host.Execute("check notes.txt"), "notes.txt"));
                 screen = app.Host.Execute("check notes.txt");   // the long-tapped row stays checked

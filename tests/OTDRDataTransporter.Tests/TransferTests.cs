@@ -21,7 +21,7 @@ namespace OTDRDataTransporter.Tests
         const string Provider = "content://com.otdrdatatransporter.droid.fileprovider/external/";
         const string MailStream = "STREAM=" + Provider + "Android/data/com.otdrdatatransporter.droid/files/temp/";
 
-        /// <summary>Card: DCIM/trace1.sor, DCIM/doc.pdf, DCIM/RUN1/b.jpg, DCIM/RUN1/SUB/c.sor, top.pdf.</summary>
+        /// <summary>Card: DCIM/trace1.sor, DCIM/doc.pdf, DCIM/RUN1/b.jpg, DCIM/RUN1/SUB/c.sor, DCIM/RUN1/DCIM/d.sor, top.pdf.</summary>
         static AppHost NewApp(string connectedSsid = "flashair_standin")
         {
             var app = new AppHost(connectedSsid);
@@ -29,6 +29,7 @@ namespace OTDRDataTransporter.Tests
             app.CardFile("DCIM/doc.pdf", Pdf);
             app.CardFile("DCIM/RUN1/b.jpg", Jpeg);
             app.CardFile("DCIM/RUN1/SUB/c.sor", SorBuilder.NoEvents().Build());
+            app.CardFile("DCIM/RUN1/DCIM/d.sor", new byte[] { 4 });      // the source folder's name again below it
             app.CardFile("top.pdf", Pdf);
             return app;
         }
@@ -41,7 +42,7 @@ namespace OTDRDataTransporter.Tests
         /// <summary>The card's DCIM/RUN1 tree and DCIM/trace1.sor, byte for byte, below dir.</summary>
         static void AssertCopied(AppHost app, string dir)
         {
-            foreach (string file in new[] { "trace1.sor", "RUN1/b.jpg", "RUN1/SUB/c.sor" })
+            foreach (string file in new[] { "trace1.sor", "RUN1/b.jpg", "RUN1/SUB/c.sor", "RUN1/DCIM/d.sor" })
                 Assert.Equal(File.ReadAllBytes(Path.Combine(app.CardRoot, "DCIM", file)), File.ReadAllBytes(Path.Combine(dir, file)));
             Assert.False(File.Exists(Path.Combine(dir, "doc.pdf")));
         }
@@ -95,7 +96,12 @@ namespace OTDRDataTransporter.Tests
             using (AppHost app = NewApp())
             {
                 app.Host.Start();
-                app.Do("tap DCIM", "check RUN1", "check trace1.sor", "tap Download", "tap Save here");
+                app.Do("tap DCIM", "check RUN1", "check trace1.sor", "tap Download");
+                string trace = Path.Combine(app.CardRoot, "DCIM/trace1.sor");
+                File.Move(trace, trace + ".bak");
+                Assert.Contains("== dialog \"Storage error\"", app.Do("tap Save here"));
+                File.Move(trace + ".bak", trace);
+                app.Do("tap OK", "tap Save here");
 
                 File.Delete(Path.Combine(app.CardRoot, "DCIM/RUN1/b.jpg"));
                 string screen = app.Do("tap OK");
@@ -166,7 +172,7 @@ namespace OTDRDataTransporter.Tests
                 string unzipped = CardFixture.TempDir("unzipped");
                 ZipFile.ExtractToDirectory(Temp(app, "transportData.zip"), unzipped);
                 AssertCopied(app, unzipped);
-                Assert.Equal(3, Directory.GetFiles(unzipped, "*", SearchOption.AllDirectories).Length);
+                Assert.Equal(4, Directory.GetFiles(unzipped, "*", SearchOption.AllDirectories).Length);
                 Assert.Empty(app.Host.Crashes);
             }
         }
@@ -183,6 +189,9 @@ namespace OTDRDataTransporter.Tests
                 Assert.Contains(MailStream + "transportData.zip", app.Do("menu up", "check EMPTY", "tap Mail"));
                 using (ZipArchive zip = ZipFile.OpenRead(Temp(app, "transportData.zip")))
                     Assert.Equal(new[] { "EMPTY/" }, zip.Entries.Select(e => e.FullName));
+                File.Delete(Path.Combine(app.CardRoot, "top.pdf"));
+                Assert.Contains("== dialog \"Error\"", app.Do("menu up", "check top.pdf", "tap Mail"));
+                app.Do("tap OK", "menu Reload", "check EMPTY");
 
                 app.Card.Dispose();
                 string screen = app.Do("tap Mail");
@@ -270,8 +279,12 @@ namespace OTDRDataTransporter.Tests
             {
                 string drive = Drive();
                 app.Host.Start();
+                string top = Path.Combine(app.CardRoot, "top.pdf");
+                File.Move(top, top + ".bak");
+                Assert.Contains("== dialog \"Error\"", app.Do("check top.pdf", "tap Upload"));
+                File.Move(top + ".bak", top);
 
-                string screen = app.Do("check top.pdf", "tap Upload", "tap Mobile data");
+                string screen = app.Do("tap OK", "menu Reload", "check top.pdf", "tap Upload", "tap Mobile data");
                 Assert.StartsWith("== DropboxActivity", screen);
                 Assert.Equal(WifiState.Disabled, Wifi(app).WifiState);
                 string token = Token(app);

@@ -61,9 +61,9 @@ namespace Android.Net.Wifi
     }
 
     /// <summary>
-    /// Wi-Fi of the phone. Networks are joined at once: EnableNetwork joins the access point with the
-    /// configuration's SSID when it is in range and the key matches its password, else leaves the phone
-    /// disconnected. Safe to call from any thread.
+    /// Wi-Fi of the phone. Networks are joined at once: EnableNetwork with disableOthers selects the
+    /// network and joins the access point with the configuration's SSID when it is in range and the
+    /// key matches its password, else leaves the phone disconnected. Safe to call from any thread.
     /// </summary>
     public class WifiManager
     {
@@ -201,13 +201,17 @@ namespace Android.Net.Wifi
             }
         }
 
-        /// <summary>Joins the network if it is in range and its key matches, else leaves the phone disconnected.</summary>
+        /// <summary>
+        /// With disableOthers (Android's way to select a network) joins the network if it is in range
+        /// and its key matches, else leaves the phone disconnected; without it only enables it.
+        /// </summary>
         public bool EnableNetwork(int netId, bool disableOthers)
         {
             lock (m_lock)
             {
                 WifiConfiguration config = Find(netId);
                 if (config == null) return false;
+                if (!disableOthers) return true;
                 Leave();
                 if (!m_enabled) return true;
 

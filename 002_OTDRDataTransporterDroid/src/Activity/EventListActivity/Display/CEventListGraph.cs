@@ -33,7 +33,7 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
         /// Indexed by position; a row is created the first time its position is drawn and reused
         /// for that position from then on.
         /// </summary>
-        private List<View> m_convertViewList;
+        private Dictionary<int, View> m_convertViewList;
 
         /** フォントサイズ. */
         public int fontSize
@@ -54,7 +54,7 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
             m_layoutInflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             m_context = context;
             m_eventList = eventList;
-            m_convertViewList = new List<View>();
+            m_convertViewList = new Dictionary<int, View>();
         }
 
         /// <summary>
@@ -67,12 +67,11 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
 
             View v;
 
-            // Positions are expected to arrive in order so that Count equals position when a new
-            // row is added.
-            if(m_convertViewList.Count <= position)
+            // Rows are kept by position, whatever order the positions first arrive in.
+            if(!m_convertViewList.ContainsKey(position))
             {
                 v = m_layoutInflater.Inflate(Resource.Layout.event_listview_item, null);
-                m_convertViewList.Add(v);
+                m_convertViewList[position] = v;
             }
             else
             {
