@@ -100,9 +100,8 @@ namespace OTDR_Data_Transporter.Droid
             var windowSize = this.Resources.DisplayMetrics;
 
             int width;
-            // The cast binds before the multiplication, so density is truncated first: density
-            // 2.625 gives 2 * 4 = 8 px, not 10.
-            int tblMargin = (int)windowSize.Density * 4;                // リストビュー全体のマージン
+            // 4 dp in pixels: density 2.625 gives 10 px.
+            int tblMargin = (int)(windowSize.Density * 4);                // リストビュー全体のマージン
 
             int vWidth = windowSize.WidthPixels;
             int vHeight = windowSize.HeightPixels;

@@ -494,7 +494,7 @@ namespace OTDR_Data_Transporter.Droid
                     break;
                 case ERROR_TYPE.INCOMPATIBLE_SORFORMAT_ERROR:
                     alert.SetTitle(this.GetString(Resource.String.unsupported_file_error_title));
-                    alert.SetMessage(this.GetString(Resource.String.local_file_IO_permission_denied_message));
+                    alert.SetMessage(this.GetString(Resource.String.dialog_common_sorformat_error_message));
                     alert.SetPositiveButton(this.GetString(Resource.String.ok), (sender, e) => { });
                     dialog = alert.Create();
                     dialog.Show();

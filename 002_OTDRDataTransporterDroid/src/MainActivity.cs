@@ -707,8 +707,7 @@ namespace OTDR_Data_Transporter.Droid
                 {
                     // 通信モジュールが東芝以外使用不可
                     string bsssidBender = m_wifiNetworkManager.GetNetworkBender(this);
-                    // When the vendor does not match, IsSuccess stays true, so no activity starts
-                    // and no error dialog is shown.
+                    // When the vendor does not match, the error dialog below is shown.
                     if (WifiNetworkManager.BSSID_BENDER_TOSHIBA.Contains(bsssidBender.ToUpper()))
                     {
                         FlashAir flashAirClass = new FlashAirClient.FlashAir();
@@ -724,6 +723,10 @@ namespace OTDR_Data_Transporter.Droid
                         intent.PutExtra("timeout", (int)deviceTimeout.TotalMilliseconds);
 
                         StartActivity(intent);
+                    }
+                    else
+                    {
+                        IsSuccess = false;
                     }
                 }
                 dialog.Dismiss();
@@ -1438,9 +1441,7 @@ namespace OTDR_Data_Transporter.Droid
                         AlertDialog.Builder errorDialogBuilder = new AlertDialog.Builder(this);
 
                         errorDialogBuilder.SetTitle(GetString(Resource.String.dialog_common_error_title));
-                        // The save error uses the network-not-connected text, so the user sees the
-                        // same message as for a connection error.
-                        errorDialogBuilder.SetMessage(GetString(Resource.String.dialog_network_not_connected));
+                        errorDialogBuilder.SetMessage(GetString(Resource.String.savingErrorMsg));
 
                         errorDialogBuilder.SetPositiveButton(GetString(Resource.String.button_ok), (sender, e) =>
                         {

@@ -69,8 +69,8 @@ namespace OTDR_Data_Transporter.Droid.Activity.MainActivity.Display
             canvas.DrawLine(0, Height, Width, Height, paint);
 
             // グリッド
-            double gridWidth = Width / GRIDNUM_VERTICAL;
-            double gridHeight = Height / GRIDNUM_HORIZONTAL;
+            double gridWidth = (double)Width / GRIDNUM_VERTICAL;
+            double gridHeight = (double)Height / GRIDNUM_HORIZONTAL;
 
             DisplayMetrics metrics = m_context.Resources.DisplayMetrics;
             Paint grid_paint = new Paint(Android.Graphics.PaintFlags.AntiAlias);
