@@ -83,8 +83,9 @@ namespace OTDR_Data_Transporter.Droid
         /// <summary>
         /// Uploads the files in order below the current remote folder, keeping their folder layout
         /// below transportFilesDir. It stops at the first failure and refreshes the listing only if every file succeeded.
-        /// For five files where the third fails, the progress shows 2 of 5 and the list is not
-        /// reloaded. With an empty list the loop does nothing and the listing is refreshed.
+        /// For five files where the third fails, the progress shows 2 of 5, the list is not
+        /// reloaded and the saving error is shown. With an empty list the loop does nothing and the
+        /// listing is refreshed.
         /// </summary>
         private async void ExecuteSaveFile(
             string transportFilesDir, List<FileInfomation> fileList)
@@ -129,6 +130,10 @@ namespace OTDR_Data_Transporter.Droid
             if (true == isSuccess)
             {
                 ExecuteChangeDir(m_fileManager.currentDir);
+            }
+            else
+            {
+                DisplayErrorMessage(ERROR_TYPE.CONNECTION_ERROR);
             }
         }
 

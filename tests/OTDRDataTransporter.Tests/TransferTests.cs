@@ -270,7 +270,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A10 rules: mobile data; Reload of a vanished drive folder; Logout menu signs in again;
+        // A10 rules: mobile data; Upload and Reload of a vanished drive folder; Logout menu signs in again;
         // the logout question's No stays and Logout finishes signed out.
         [Fact]
         public void UploadOverMobileDataThenReloadLogoutAndTheLogoutQuestion()
@@ -291,7 +291,8 @@ namespace OTDRDataTransporter.Tests
 
                 app.Do("tap Reports");
                 Directory.Delete(Path.Combine(drive, "Reports"));
-                screen = app.Do("menu Refresh");
+                Assert.Contains("== dialog \"Saving error\"", app.Do("tap Upload", "tap OK"));
+                screen = app.Do("tap OK", "menu Refresh");
                 Assert.Contains("#signInBtn [Select Wi-Fi]", screen);
                 Assert.Contains("== dialog", screen);
                 Assert.Contains("\"Select Wi-Fi\"", app.Do("tap OK", "tap Select Wi-Fi"));
