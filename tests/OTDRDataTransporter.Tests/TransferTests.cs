@@ -140,6 +140,8 @@ namespace OTDRDataTransporter.Tests
                 Assert.StartsWith("== WaveformActivity", app.Do("tap t.sor"));
                 Assert.StartsWith("== InternalStorageActivity", app.Do("back"));
                 Assert.Contains("== dialog \"Unsupported file\"", app.Do("tap bad.sor"));
+                File.Delete(Phone(app, "Pictures/t.sor"));      // gone since the listing
+                Assert.Contains("== dialog \"Storage error\"", app.Do("tap OK", "tap t.sor"));
 
                 screen = app.Do("tap OK", "back");
                 Assert.Contains("Path:" + Phone(app, "") + "\"", screen);
