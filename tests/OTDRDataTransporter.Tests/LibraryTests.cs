@@ -21,7 +21,7 @@ namespace OTDRDataTransporter.Tests
             System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(card.Server.ProxyUrl);
         }
 
-        // L3: the card's file list and network settings through command.cgi.
+        // The card's file list and network settings through command.cgi.
         [Fact]
         public void CommandReadsFileListAndNetworkSettings()
         {
@@ -44,7 +44,7 @@ namespace OTDRDataTransporter.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, stream.ToArray());
         }
 
-        // L3: config.cgi keeps the new values only with the right master code.
+        // config.cgi keeps the new values only with the right master code.
         [Fact]
         public void ConfigSubmitNeedsTheMasterCode()
         {
@@ -70,7 +70,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // L4: FlashAirAccessor lists, walks and downloads by card path and by filedownload.cgi.
+        // FlashAirAccessor lists, walks and downloads by card path and by filedownload.cgi.
         [Fact]
         public void FlashAirAccessorListsWalksAndDownloads()
         {
@@ -91,7 +91,7 @@ namespace OTDRDataTransporter.Tests
             Assert.Null(tester.getFileToMemory("/DCIM/missing.sor"));
         }
 
-        // L5: CFileTransfer builds the tree of a selection and copies it from the card to the phone.
+        // CFileTransfer builds the tree of a selection and copies it from the card to the phone.
         [Fact]
         public void FileTransferCopiesASelectionFromCardToPhone()
         {
@@ -127,7 +127,7 @@ namespace OTDRDataTransporter.Tests
     [Collection("card")]
     public class StorageAccessorTests
     {
-        // L4: the phone's storage through PCLStorage.
+        // The phone's storage through PCLStorage.
         [Fact]
         public void DeviceFileAccessorReadsSavesMakesAndDeletesFolders()
         {
@@ -151,7 +151,7 @@ namespace OTDRDataTransporter.Tests
             Assert.False(Directory.Exists(Path.Combine(root, "RUN1")));
         }
 
-        // L4: the drive stand-in is a local folder.
+        // The drive stand-in is a local folder.
         [Fact]
         public void DropboxFileAccessorListsMakesFoldersAndUploads()
         {
@@ -176,7 +176,7 @@ namespace OTDRDataTransporter.Tests
             Assert.Equal(602, accessor.getFileList("/OTDR").Count);
         }
 
-        // L5: browsing with FileManager, and the zip of a folder.
+        // Browsing with FileManager, and the zip of a folder.
         [Fact]
         public void FileManagerListsDirsFirstMovesAndZips()
         {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace OTDRDataTransporter.Tests
 {
-    /// <summary>The main screen's jobs (A1-A6), run as a user runs them through MainActivity.</summary>
+    /// <summary>The main screen's jobs, run as a user runs them through MainActivity.</summary>
     [Collection("card")]
     public class MainScreenTests
     {
@@ -35,7 +35,7 @@ namespace OTDRDataTransporter.Tests
 
         static T OnUi<T>(AndroidHost host, Func<Android.App.Activity, T> f) => host.Run(() => f(host.CurrentActivity));
 
-        // A1: permissions are requested, then the device of the joined access point is found at its own address
+        // Permissions are requested, then the device of the joined access point is found at its own address
         // (the card as "flashair", the tester at the DHCP server address, an unknown vendor there once op=104
         // answers), the title names it and its root is listed.
         [Theory]
@@ -63,7 +63,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A1: nothing found -> Wi-Fi setting screen and the card/tester SSID list. Station mode then uses the
+        // Nothing found -> Wi-Fi setting screen and the card/tester SSID list. Station mode then uses the
         // last tried IP: on Reload with Wi-Fi off, and at the next start when the unknown vendor's probe fails.
         [Fact]
         public void StationModeUsesTheLastTriedIp()
@@ -94,7 +94,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A2: with Wi-Fi off nothing is found; the list is rescanned on Refresh, the password dialog allows OK
+        // With Wi-Fi off nothing is found; the list is rescanned on Refresh, the password dialog allows OK
         // from 8 characters, the card is joined, and the next start joins it again without asking.
         [Fact]
         public void WifiPickJoinsTheCardAndTheNextStartReusesThePassword()
@@ -130,7 +130,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A2: a wrong password (the app polls the join for 15 s) -> the error, then the list; it is not kept.
+        // A wrong password (the app polls the join for 15 s) -> the error, then the list; it is not kept.
         [Fact]
         public void WrongPasswordShowsTheErrorThenTheListAgain()
         {
@@ -146,7 +146,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A3: the list's "Change target" opens the local-network dialog; a failed search shows the error and the
+        // The list's "Change target" opens the local-network dialog; a failed search shows the error and the
         // dialog again with the tried IP; a good one lists the tester and keeps the IP as a history row to tap.
         [Fact]
         public void StationModeSearchesTheTypedIpAndKeepsItInTheHistory()
@@ -177,7 +177,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A3: the history holds one row per IP, newest first, 10 shown; text that is no IP fails without a probe.
+        // The history holds one row per IP, newest first, 10 shown; text that is no IP fails without a probe.
         [Fact]
         public void StationModeHistoryShowsTheTenNewestOncePerIp()
         {
@@ -224,7 +224,7 @@ namespace OTDRDataTransporter.Tests
         static int LayoutIcon(AndroidHost host) =>
             OnUi(host, a => { var menu = new IconMenu(); a.OnCreateOptionsMenu(menu); return menu.Icons["Change layout"]; });
 
-        // A4: folders in and out with Back (the root's Back leaves), Path text, Reload, list/grid switch with its
+        // Folders in and out with Back (the root's Back leaves), Path text, Reload, list/grid switch with its
         // icon, thumbnails of pictures and SOR traces made in the background, rotation recomputes the columns.
         [Fact]
         public void BrowseFoldersLayoutsAndThumbnails()
@@ -268,7 +268,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A4/A6: when the card can't be reached the layout stays; a folder or file the card can't give
+        // When the card can't be reached the layout stays; a folder or file the card can't give
         // -> the error and the Wi-Fi setting screen.
         [Fact]
         public void CardThatCannotBeReachedGivesTheError()
@@ -296,7 +296,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A5: long tap or a row checkbox starts select mode; in it a row tap toggles; Select all / Deselect all;
+        // Long tap or a row checkbox starts select mode; in it a row tap toggles; Select all / Deselect all;
         // the buttons are enabled only while something is checked; Back ends the mode and clears the checks.
         [Fact]
         public void SelectModeChecksRowsAndEnablesTheButtons()
@@ -342,7 +342,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A6: a picture or PDF goes to a viewer with the fileprovider URI of its copy; a SOR opens the waveform
+        // A picture or PDF goes to a viewer with the fileprovider URI of its copy; a SOR opens the waveform
         // screen; a SOR without the vendor block -> "incompatible"; another extension does nothing.
         [Fact]
         public void OpenCardFiles()

@@ -16,7 +16,7 @@ namespace OTDRDataTransporter.Tests
         private const double K = 2.99792458e-6;
         private const int M1 = (int)COTDRConvert.EVENTMARKER_TYPE.M1, M2 = (int)COTDRConvert.EVENTMARKER_TYPE.M2;
 
-        // ===== L1: read a SOR trace =====
+        // ===== Reading a SOR trace =====
 
         [Fact]
         public void ReadSor_BuiltTrace_ReturnsValuesFromEveryBlock()
@@ -109,7 +109,7 @@ namespace OTDRDataTransporter.Tests
             Assert.Equal("2PA\0", an.eventListLossMeasurementTechnique);
         }
 
-        // ===== L2: trace to display data =====
+        // ===== Trace to display data =====
 
         [Fact]
         public void CreateWaveForm_StartPointTrace_BuildsSettingsEventsAndWaveData()

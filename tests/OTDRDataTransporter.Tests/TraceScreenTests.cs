@@ -6,7 +6,7 @@ using R = OTDR_Data_Transporter.Droid.Resource;
 
 namespace OTDRDataTransporter.Tests
 {
-    /// <summary>The waveform screen, the event list and the card settings (A11-A13), driven as a user does.</summary>
+    /// <summary>The waveform screen, the event list and the card settings, driven as a user does.</summary>
     [Collection("card")]
     public class TraceScreenTests
     {
@@ -23,7 +23,7 @@ namespace OTDRDataTransporter.Tests
             return app.Do("tap DCIM", "tap " + name);
         }
 
-        // A11: a RefEvent trace from the card: plot, cursor, markers, 2-point result, delete, visible-all, event area.
+        // A RefEvent trace from the card: plot, cursor, markers, 2-point result, delete, visible-all, event area.
         [Fact]
         public void WaveformScreen_CursorMarkersResultAndEventArea()
         {
@@ -68,7 +68,7 @@ namespace OTDRDataTransporter.Tests
                 Assert.Contains("\"Wavelength:1310nm\"", s);
             }
         }
-        // A11 rules on a trace over 4000 points: thinned plot, km labels and result, touches mapped into a zoomed window.
+        // Waveform rules on a trace over 4000 points: thinned plot, km labels and result, touches mapped into a zoomed window.
         [Fact]
         public void WaveformScreen_LongTrace_KmResultAndTouchInZoomedWindow()
         {
@@ -89,7 +89,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A11 from phone storage: a StartPoint trace (cursor distance from 0, no R), then one without events.
+        // The waveform screen from phone storage: a StartPoint trace (cursor distance from 0, no R), then one without events.
         [Fact]
         public void WaveformScreen_FromPhoneStorage_StartPointAndNoEvents()
         {
@@ -112,7 +112,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A12: the event list from the event-list button; a row picked there is shown in the waveform's event area.
+        // The event list from the event-list button; a row picked there is shown in the waveform's event area.
         [Fact]
         public void EventList_SelectsARowAndReturnsIt()
         {
@@ -152,7 +152,7 @@ namespace OTDRDataTransporter.Tests
 
         private const string DoneDisabled = "#settingActivity_done_button [Done] [disabled]";
 
-        // A13: the card's settings fill the screen; Done, the master code and config.cgi change them on the card.
+        // The card's settings fill the screen; Done, the master code and config.cgi change them on the card.
         [Fact]
         public void Settings_ReadFromTheCardAndChanged()
         {
@@ -176,7 +176,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A13 rules: Done needs an SSID and 8+ password characters; an unknown timeout shows 5 min; a wrong master code changes nothing.
+        // Settings rules: Done needs an SSID and 8+ password characters; an unknown timeout shows 5 min; a wrong master code changes nothing.
         [Fact]
         public void Settings_DoneRuleUnknownTimeoutAndWrongMasterCode()
         {
@@ -197,7 +197,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A13 with the tester joined instead of the card: no settings screen, the not-connected dialog.
+        // Settings with the tester joined instead of the card: no settings screen, the not-connected dialog.
         [Fact]
         public void Settings_WithAnotherDevice_ShowsNotConnected()
         {

@@ -9,7 +9,7 @@ using Xunit;
 namespace OTDRDataTransporter.Tests
 {
     /// <summary>
-    /// A7-A10: the jobs that move checked card entries to the phone, to a mail and to the drive,
+    /// The jobs that move checked card entries to the phone, to a mail and to the drive,
     /// and the phone storage screen, run through the activities as a user runs them.
     /// </summary>
     [Collection("card")]
@@ -65,7 +65,7 @@ namespace OTDRDataTransporter.Tests
 
         static WifiManager Wifi(AppHost app) => (WifiManager)app.Host.Device.GetSystemService("wifi");
 
-        // A7: checked folder and file -> Download -> a phone folder -> Save here -> OK.
+        // Checked folder and file -> Download -> a phone folder -> Save here -> OK.
         [Fact]
         public void DownloadCopiesTheCheckedEntriesIntoThePhoneFolder()
         {
@@ -89,7 +89,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A7 errors: a file gone from the card stops the copy at it; an unreachable card stops before the question.
+        // Download errors: a file gone from the card stops the copy at it; an unreachable card stops before the question.
         [Fact]
         public void DownloadStopsWithTheErrorWhenTheCardFails()
         {
@@ -118,7 +118,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A8: the phone storage from the menu: browse, open files, make a folder, Back up and out.
+        // The phone storage from the menu: browse, open files, make a folder, Back up and out.
         [Fact]
         public void PhoneStorageBrowsesOpensFilesAndMakesAFolder()
         {
@@ -155,7 +155,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A9: a checked folder and file are copied to temp/mail (old content gone), zipped and sent.
+        // A checked folder and file are copied to temp/mail (old content gone), zipped and sent.
         [Fact]
         public void MailZipsTheCheckedEntries()
         {
@@ -179,7 +179,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A9 rules: one plain file goes as it is, one (empty) folder is zipped; a card gone -> the error.
+        // Mail rules: one plain file goes as it is, one (empty) folder is zipped; a card gone -> the error.
         [Fact]
         public void MailAttachesOnePlainFileAsItIsAndReportsAGoneCard()
         {
@@ -203,7 +203,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A10: upload from the card's Wi-Fi: pick a network, sign in, browse, make a folder, save,
+        // Upload from the card's Wi-Fi: pick a network, sign in, browse, make a folder, save,
         // then Back out signed in and the main screen reconnects to the card.
         [Fact]
         public void UploadSignsInAndSavesIntoTheDriveFolder()
@@ -244,7 +244,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A10 rules: a network saved in "Internet" is joined again without the picker and the kept
+        // Upload rules: a network saved in "Internet" is joined again without the picker and the kept
         // token signs in without a new sign-in; in station mode nothing is changed.
         [Fact]
         public void UploadReusesTheSavedNetworkAndTokenAndSkipsTheChangeInStationMode()
@@ -272,7 +272,7 @@ namespace OTDRDataTransporter.Tests
             }
         }
 
-        // A10 rules: mobile data; Upload and Reload of a vanished drive folder; Logout menu signs in again;
+        // Upload rules: mobile data; Upload and Reload of a vanished drive folder; Logout menu signs in again;
         // the logout question's No stays and Logout finishes signed out.
         [Fact]
         public void UploadOverMobileDataThenReloadLogoutAndTheLogoutQuestion()
