@@ -85,10 +85,10 @@ namespace OTDR_Data_Transporter
             else
             {
                 // The whole file is held in memory, and a null result counts as failure.
-                byte[] fileDate = sourceAccessor.getFileToMemory(fileInfo.path);
-                if (fileDate != null)
+                byte[] fileData = sourceAccessor.getFileToMemory(fileInfo.path);
+                if (fileData != null)
                 {
-                    if (destinationAccessor.saveFile(fileDate, storagePath, fileInfo.name))
+                    if (destinationAccessor.saveFile(fileData, storagePath, fileInfo.name))
                     {
                         resultFlag = true;
                     }

@@ -45,15 +45,15 @@ namespace OTDR_Data_Transporter
             IFolder folder = FileSystem.Current.GetFolderFromPathAsync(path).Result;
             IList<IFolder> dirs = folder.GetFoldersAsync().Result;
             Dictionary<string, FileInfomation> fileInfos = new Dictionary<string, FileInfomation>();
-            foreach (IFolder file in dirs)
+            foreach (IFolder dir in dirs)
             {
                 FileInfomation info = new FileInfomation();
-                info.name = file.Name;
-                info.path = file.Path;
+                info.name = dir.Name;
+                info.path = dir.Path;
                 // Timestamps are not read, so time is always "" for entries from this accessor.
                 info.time = "";
                 info.isDir = true;
-                fileInfos[file.Name] = info;
+                fileInfos[dir.Name] = info;
             }
             foreach (IFile file in folder.GetFilesAsync().Result)
             {
@@ -73,10 +73,10 @@ namespace OTDR_Data_Transporter
         public List<FileInfomation> GetFileTree(string path)
         {
             List<FileInfomation> fileInfos = new List<FileInfomation>();
-            Dictionary<string, FileInfomation> temp = getFileList(path);
-            foreach (string key in temp.Keys)
+            Dictionary<string, FileInfomation> entries = getFileList(path);
+            foreach (string key in entries.Keys)
             {
-                FileInfomation info = temp[key];
+                FileInfomation info = entries[key];
                 fileInfos.Add(info);
                 if (info.isDir)
                 {
@@ -89,20 +89,20 @@ namespace OTDR_Data_Transporter
         {
             IFile file = FileSystem.Current.GetFileFromPathAsync(path).Result;
             using Stream stream = file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite).Result;
-            MemoryStream stream2 = new MemoryStream();
+            MemoryStream memoryStream = new MemoryStream();
             // The buffer is sized to the file, so usually one read fills it. A zero-length file
             // makes Read return 0 at once and gives an empty array.
             byte[] buffer = new byte[stream.Length];
             while(true)
             {
-                int num = stream.Read(buffer, 0, buffer.Length);
-                if (num <= 0)
+                int bytesRead = stream.Read(buffer, 0, buffer.Length);
+                if (bytesRead <= 0)
                 {
                     break;
                 }
-                stream2.Write(buffer, 0, num);
+                memoryStream.Write(buffer, 0, bytesRead);
             }
-            return stream2.ToArray();
+            return memoryStream.ToArray();
         }
         public bool getIsFile(string path)
         {
@@ -117,10 +117,10 @@ namespace OTDR_Data_Transporter
         public bool makeFolder(string storagePath, string folderName)
         {
             bool isSuceess = false;
-            IFolder filePath = FileSystem.Current.GetFolderFromPathAsync(storagePath).Result;
+            IFolder parentFolder = FileSystem.Current.GetFolderFromPathAsync(storagePath).Result;
             // OpenIfExists reuses an existing folder, so creating the same folder twice still
             // reports success.
-            IFolder folder = filePath.CreateFolderAsync(folderName, CreationCollisionOption.OpenIfExists).Result;
+            IFolder folder = parentFolder.CreateFolderAsync(folderName, CreationCollisionOption.OpenIfExists).Result;
             if (folder != null)
             {
                 isSuceess = true;
@@ -130,12 +130,12 @@ namespace OTDR_Data_Transporter
         public bool saveFile(byte[] file, string storagePath, string fileName)
         {
             bool isSuceess = false;
-            IFolder filePath = FileSystem.Current.GetFolderFromPathAsync(storagePath).Result;
+            IFolder parentFolder = FileSystem.Current.GetFolderFromPathAsync(storagePath).Result;
             // Errors in locating the folder or opening the file are thrown, not turned into false;
             // only the write itself is inside the try. An existing file is replaced.
-            if (filePath != null)
+            if (parentFolder != null)
             {
-                using (BinaryWriter writer = new BinaryWriter(filePath.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting).Result.OpenAsync(PCLStorage.FileAccess.ReadAndWrite).Result))
+                using (BinaryWriter writer = new BinaryWriter(parentFolder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting).Result.OpenAsync(PCLStorage.FileAccess.ReadAndWrite).Result))
                 {
                     try
                     {

@@ -94,10 +94,10 @@ namespace OTDR_Data_Transporter
             // Same depth-first order as the device accessor: each folder comes before its
             // contents.
             List<FileInfomation> fileInfos = new List<FileInfomation>();
-            Dictionary<string, FileInfomation> temp = getFileList(path);
-            foreach (string key in temp.Keys)
+            Dictionary<string, FileInfomation> entries = getFileList(path);
+            foreach (string key in entries.Keys)
             {
-                FileInfomation info = temp[key];
+                FileInfomation info = entries[key];
                 fileInfos.Add(info);
                 if (info.isDir)
                 {

@@ -62,15 +62,15 @@ namespace OTDR_Data_Transporter
             fileInfos = accessor.getFileList(path);
             List<string> dirs = new List<string>();
             List<string> files = new List<string>();
-            foreach (string filePath in fileInfos.Keys)
+            foreach (string name in fileInfos.Keys)
             {
-                if (this.fileInfos[filePath].isDir)
+                if (this.fileInfos[name].isDir)
                 {
-                    dirs.Add(filePath);
+                    dirs.Add(name);
                 }
                 else
                 {
-                    files.Add(filePath);
+                    files.Add(name);
                 }
             }
             // List.Sort uses the default culture-sensitive string comparison.
@@ -81,8 +81,7 @@ namespace OTDR_Data_Transporter
             dirs.AddRange(files);
             // currentDir changes only after the listing has been read without error.
             this.currentDir = path;
-            Dictionary<string, bool> result = this.updateDictionary(dirs);
-            return result;
+            return this.updateDictionary(dirs);
         }
 
         /// <summary>
@@ -130,24 +129,24 @@ namespace OTDR_Data_Transporter
         /// <summary>
         /// 指定パスがディレクトリか否かを判定する
         /// </summary>
-        /// <param name="path"></param>
+        /// <param name="name"></param>
         /// <returns></returns>
-        public bool getIsDir(string path)
+        public bool getIsDir(string name)
         {
             // The key is an entry name from the last listing; an unknown name throws
             // KeyNotFoundException.
-            return fileInfos[path].isDir;
+            return fileInfos[name].isDir;
         }
 
         /// <summary>
         /// 指定アイテムのタイムスタンプを取得する。
         /// </summary>
-        /// <param name="path"></param>
+        /// <param name="name"></param>
         /// <returns></returns>
-        public string getTimeStamp(string path)
+        public string getTimeStamp(string name)
         {
             // Both accessors store "" here.
-            return fileInfos[path].time;
+            return fileInfos[name].time;
         }
 
         /// <summary>

@@ -52,16 +52,16 @@ namespace OTDR_Data_Transporter
                 path = "/";
             }
 
-            string fileName = path;
+            string folderPath = path;
 
             Dictionary<string, FileInfomation> files = new Dictionary<string, FileInfomation>();
 
-            foreach (FlashAirClient.FileInfo f in flashAir.Command.FileList(fileName))
+            foreach (FlashAirClient.FileInfo f in flashAir.Command.FileList(folderPath))
             {
                 FileInfomation fileInfo = new FileInfomation();
                 fileInfo.name = f.Name;
                 // The root "/" gives "/name". GetFileTree feeds this path back into getFileList.
-                fileInfo.path = fileName.TrimEnd('/') + "/" + f.Name;   /* relative path*/
+                fileInfo.path = folderPath.TrimEnd('/') + "/" + f.Name;   /* relative path*/
                 fileInfo.time = f.Time.ToString();
                 fileInfo.isDir = (f.Attributes & FileAttribute.Directory) == FileAttribute.Directory;
 

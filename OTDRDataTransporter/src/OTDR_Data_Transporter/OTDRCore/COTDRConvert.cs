@@ -95,11 +95,11 @@ namespace OTDR_Data_Transporter.OTDRCore
         {
             // groupIndex is the refractive index scaled by GROUPINDEX_VALUE, so 146800 becomes
             // 1.468; a groupIndex of zero divides by zero and yields infinity or NaN.
-            double calc_val = ((double)groupIndex) / GROUPINDEX_VALUE;
+            double ior = ((double)groupIndex) / GROUPINDEX_VALUE;
             // Speed of light in m/s over MMETER_TO_KM (1e14) turns the time difference into km;
             // throws KeyNotFoundException if unitOfDistance is not one of the DISTANCE_TYPE keys.
             return KOUSOKU / MMETER_TO_KM
-                         * ((oneWaySec - refSec) / calc_val)
+                         * ((oneWaySec - refSec) / ior)
                          * DISTANCE_TYPE[unitOfDistance];
         }
 

@@ -43,7 +43,7 @@ namespace OTDR_Data_Transporter.OTDRCore
                 averageNum = m_sorVer2.YSAcqParamsBlock.averagingTime;
             }
 
-            double ior = m_sorVer2.fixedParamsBlock.groupIndex / 100000.0;
+            double ior = m_sorVer2.fixedParamsBlock.groupIndex / (double)COTDRConvert.GROUPINDEX_VALUE;
             double backScatterLevel = m_sorVer2.YSAnalysisParamsBlock.backscatterCoefficient / -1000.0;
             double spliceLoss = m_sorVer2.fixedParamsBlock.lossThreshold / 1000.0;
             double returnLoss = m_sorVer2.YSAnalysisParamsBlock.reflectanceThreshold / 1000.0;
@@ -63,11 +63,11 @@ namespace OTDR_Data_Transporter.OTDRCore
             waveform.endOfFiber = endOfFiber.ToString("F0") + "dB";
 
             // 波形データ算出用のパラメータ
-            int pulseProIuntPri = m_sorVer2.fixedParamsBlock.acquisitionRange * 10;
+            int acquisitionRange_10ps = m_sorVer2.fixedParamsBlock.acquisitionRange * 10;
             int acqOffset = m_sorVer2.fixedParamsBlock.acquisitionOffset;
             int groupIndex = m_sorVer2.fixedParamsBlock.groupIndex;
             string unitOfDistance = m_sorVer2.fixedParamsBlock.unitsOfDistance;
-            double distanceRangeMax = COTDRConvert.ConvertPicosecToDistanceValue(pulseProIuntPri, acqOffset, groupIndex, unitOfDistance);
+            double distanceRangeMax = COTDRConvert.ConvertPicosecToDistanceValue(acquisitionRange_10ps, acqOffset, groupIndex, unitOfDistance);
             List<int> dataForScaleFactor = m_sorVer2.dataPointsBlock.dataForScaleFactor;
             double scaleFactor = m_sorVer2.dataPointsBlock.scaleFactor;
             int dataCount = dataForScaleFactor.Count;
@@ -143,7 +143,7 @@ namespace OTDR_Data_Transporter.OTDRCore
                 }
                 tmpEvent.eventType = eventType;
 
-                tmpEvent.sectionIOR = m_sorVer2.YSEventParamsBlock.indexOfReflections[0] / 100000.0;
+                tmpEvent.sectionIOR = m_sorVer2.YSEventParamsBlock.indexOfRefractions[0] / (double)COTDRConvert.GROUPINDEX_VALUE;
 
                 waveform.eventList.refEvent = tmpEvent;
                 waveform.eventList.events.Add(tmpEvent);
@@ -226,7 +226,7 @@ namespace OTDR_Data_Transporter.OTDRCore
                 }
                 tmpEvent.eventType = eventType;
 
-                tmpEvent.sectionIOR = m_sorVer2.YSEventParamsBlock.indexOfReflections[eventArrayIndex] / 100000.0;
+                tmpEvent.sectionIOR = m_sorVer2.YSEventParamsBlock.indexOfRefractions[eventArrayIndex] / (double)COTDRConvert.GROUPINDEX_VALUE;
 
                 waveform.eventList.events.Add(tmpEvent);
             }
@@ -254,9 +254,8 @@ namespace OTDR_Data_Transporter.OTDRCore
                 }
             }
 
-            // Max and Min throw on an empty trace.
+            // Max throws on an empty trace.
             double waveDataMax = decimatedWaveData.Max(data => data.Y);
-            double waveDataMin = decimatedWaveData.Min(data => data.Y);
 
             waveform.unitOfDistance = unitOfDistance;
             waveform.waveData = decimatedWaveData;
@@ -338,11 +337,11 @@ namespace OTDR_Data_Transporter.OTDRCore
             {
                 // Each block gets the truncated share so that the running total tracks rasterSize
                 // times i+1; 10 samples into 4 blocks gives sizes 2, 3, 2, 3.
-                int tmpIndex = (int)(rasterSize * (i + 1) - sumRasterSize);
-                sumRasterSize = sumRasterSize + tmpIndex;
+                int curRasterSize = (int)(rasterSize * (i + 1) - sumRasterSize);
+                sumRasterSize = sumRasterSize + curRasterSize;
 
-                rasters[i] = new CRaster(tmpIndex);
-                for(int roopRasterSize = 0; roopRasterSize < tmpIndex; roopRasterSize++)
+                rasters[i] = new CRaster(curRasterSize);
+                for(int roopRasterSize = 0; roopRasterSize < curRasterSize; roopRasterSize++)
                 {
                     rasters[i].AddData(dataForScaleFactor[pointOfDataSf300++]);
                 }
@@ -358,19 +357,19 @@ namespace OTDR_Data_Transporter.OTDRCore
                 // spikes survive thinning; other blocks keep their first sample.
                 if(0 != i && decimateDataPoints - 1 != i)
                 {
-                    CRaster preTmpIndex = rasters[i - 1];
-                    CRaster tmpIndex = rasters[i];
-                    CRaster nxtTmpIndex = rasters[i + 1];
+                    CRaster preRaster = rasters[i - 1];
+                    CRaster curRaster = rasters[i];
+                    CRaster nxtRaster = rasters[i + 1];
 
-                    if(preTmpIndex.waveDataMax < tmpIndex.waveDataMax 
-                        && nxtTmpIndex.waveDataMax < tmpIndex.waveDataMax)
+                    if(preRaster.waveDataMax < curRaster.waveDataMax 
+                        && nxtRaster.waveDataMax < curRaster.waveDataMax)
                     {
-                        tmpPointOfDataSf300 = tmpIndex.waveDataMax;
+                        tmpPointOfDataSf300 = curRaster.waveDataMax;
                     }
-                    else if(preTmpIndex.waveDataMin < tmpIndex.waveDataMin
-                        && nxtTmpIndex.waveDataMin < tmpIndex.waveDataMin)
+                    else if(preRaster.waveDataMin < curRaster.waveDataMin
+                        && nxtRaster.waveDataMin < curRaster.waveDataMin)
                     {
-                        tmpPointOfDataSf300 = tmpIndex.waveDataMin;
+                        tmpPointOfDataSf300 = curRaster.waveDataMin;
                     }
                 }
                 decimatedDataPoints.Add(tmpPointOfDataSf300);
@@ -393,11 +392,11 @@ namespace OTDR_Data_Transporter.OTDRCore
             int pointOfDataSf300 = 0;
             for (int i = 0; i < decimateDataPoints; i++)
             {
-                int tmpIndex = (int)(rasterSize * (i + 1) - sumRasterSize);
-                sumRasterSize = sumRasterSize + tmpIndex;
+                int curRasterSize = (int)(rasterSize * (i + 1) - sumRasterSize);
+                sumRasterSize = sumRasterSize + curRasterSize;
 
-                rasters[i] = new CRaster(tmpIndex);
-                for (int roopRasterSize = 0; roopRasterSize < tmpIndex; roopRasterSize++)
+                rasters[i] = new CRaster(curRasterSize);
+                for (int roopRasterSize = 0; roopRasterSize < curRasterSize; roopRasterSize++)
                 {
                     rasters[i].AddData(dataForScaleFactor[pointOfDataSf300++]);
                 }
@@ -414,46 +413,43 @@ namespace OTDR_Data_Transporter.OTDRCore
 
                 if(0 != i && decimateDataPoints - 1 != i)
                 {
-                    CRaster preTmpIndex = rasters[i - 1];
-                    CRaster tmpIndex = rasters[i];
-                    CRaster nxtTmpIndex = rasters[i + 1];
+                    CRaster preRaster = rasters[i - 1];
+                    CRaster curRaster = rasters[i];
+                    CRaster nxtRaster = rasters[i + 1];
 
-                    if(preTmpIndex.waveDataMax < tmpIndex.waveDataMax && nxtTmpIndex.waveDataMax < tmpIndex.waveDataMax)
+                    if(preRaster.waveDataMax < curRaster.waveDataMax && nxtRaster.waveDataMax < curRaster.waveDataMax)
                     {
-                        tmpPointOfDataSf300 = tmpIndex.waveDataMax;
+                        tmpPointOfDataSf300 = curRaster.waveDataMax;
                     }
-                    else if(preTmpIndex.waveDataMin < tmpIndex.waveDataMin && nxtTmpIndex.waveDataMin < tmpIndex.waveDataMin)
+                    else if(preRaster.waveDataMin < curRaster.waveDataMin && nxtRaster.waveDataMin < curRaster.waveDataMin)
                     {
-                        tmpPointOfDataSf300 = tmpIndex.waveDataMin;
+                        tmpPointOfDataSf300 = curRaster.waveDataMin;
                     }
                 }
 
                 double xValue = waveInterval * i;
                 double yValue = (COTDRConvert.USHRT_MAX - tmpPointOfDataSf300) / scaleFactor;
 
-                OxyPlot.DataPoint tmpData = new OxyPlot.DataPoint(xValue, yValue);
-                decimatedWaveData.Add(tmpData);
+                decimatedWaveData.Add(new OxyPlot.DataPoint(xValue, yValue));
             }
 
             // Marker and point indices are divided by the block size so they line up with the
             // thinned points.
             if (eventList.isStartPoint)
             {
-                eventList.startPointIndex = (int)(eventList.startPointIndex / (double)rasterSize);
+                eventList.startPointIndex = (int)(eventList.startPointIndex / rasterSize);
             }
             else
             {
                 // Runs whenever there is no start point; without a reference event the default
                 // empty refEvent is rescaled.
-                eventList.refPointIndex = (int)(eventList.refPointIndex / (double)rasterSize);
-                int tmpDistance = eventList.refEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2];
-                eventList.refEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2_Y2] = (int)(tmpDistance / (double)rasterSize);
+                eventList.refPointIndex = (int)(eventList.refPointIndex / rasterSize);
+                eventList.refEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2_Y2] = (int)(eventList.refEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2] / rasterSize);
             }
 
             // The reference event is also in events, so its M2 is divided here too.
             foreach (CEvent tmpEvent in eventList.events) {
-                int tmpDistance = tmpEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2];
-                tmpEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2] = (int)(tmpDistance / (double)rasterSize);
+                tmpEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2] = (int)(tmpEvent.eventMarkers[(int)COTDRConvert.EVENTMARKER_TYPE.M2] / rasterSize);
             }
 
             return decimatedWaveData;

@@ -200,10 +200,9 @@ namespace OTDR_Data_Transporter.SORFileIO.Reader
 
             if (!func(ref sorVer2, blockId, revisionNo)) return false;
 
-            int checkDataIndex = m_dataReader.readDataIndex - readDataIndex;
             // Catches parsers that read too few or too many bytes. For example, a map size of 40
             // requires the id plus the body to advance the reader by exactly 40.
-            if (blockSize != checkDataIndex) return false;
+            if (blockSize != m_dataReader.readDataIndex - readDataIndex) return false;
 
             return true;
         }
@@ -629,7 +628,7 @@ namespace OTDR_Data_Transporter.SORFileIO.Reader
             // A zero or negative count reads nothing, and the lists stay empty.
             for (int i = 0; i < numberOfEvents; i++)
             {
-                sorVer2.YSEventParamsBlock.indexOfReflections.Add(m_dataReader.readInteger());
+                sorVer2.YSEventParamsBlock.indexOfRefractions.Add(m_dataReader.readInteger());
 
                 sorVer2.YSEventParamsBlock.totalLosses.Add(m_dataReader.readInteger());
             }

@@ -22,9 +22,9 @@ namespace OTDR_Data_Transporter.SORFileIO.Sor.WelbetorSpecial
 
 
         /// <summary>
-        /// ポイント位置
+        /// 屈折率（[x100000]）各イベント区間の屈折率
         /// </summary>
-        public List<int> indexOfReflections { get; set; }
+        public List<int> indexOfRefractions { get; set; }
 
 
 
@@ -57,7 +57,7 @@ namespace OTDR_Data_Transporter.SORFileIO.Sor.WelbetorSpecial
         {
             blockId = "";
             numberOfEvents = 0;
-            indexOfReflections = new List<int>();
+            indexOfRefractions = new List<int>();
             totalLosses = new List<int>();
             isEventCodeInfoOn = false;
             eventCodes = new List<int>();
