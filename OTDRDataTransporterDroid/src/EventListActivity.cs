@@ -53,8 +53,8 @@ namespace OTDR_Data_Transporter.Droid
             // shown callers.
             fileName.Text = this.GetString(Resource.String.file_name) + " ： " + Intent.Extras.GetString("fileName");
 
-            var waveWidth = FindViewById<TextView>(Resource.Id.textView4);
-            waveWidth.Text = " : " + m_waveform.wavelength + "          ";
+            var wavelength = FindViewById<TextView>(Resource.Id.textView4);
+            wavelength.Text = " : " + m_waveform.wavelength + "          ";
 
             var rangeDistance = FindViewById<TextView>(Resource.Id.textView6);
             rangeDistance.Text = " : " + m_waveform.rangeDistance;
@@ -90,7 +90,6 @@ namespace OTDR_Data_Transporter.Droid
             totalLoss.Text = " : " + m_waveform.totalLoss;
 
             var totalDistance = FindViewById<TextView>(Resource.Id.textView16);
-            var last = m_waveform.eventList.events.Count;
             totalDistance.Text = " : " + m_waveform.totalDistance;
 
 
@@ -167,8 +166,7 @@ namespace OTDR_Data_Transporter.Droid
             List<CEventListItem> items = new List<CEventListItem>();
             foreach (var event_ in m_waveform.eventList.events)
             {
-                CEventListItem item = new CEventListItem(this, event_);
-                items.Add(item);
+                items.Add(new CEventListItem(this, event_));
             }
 
 

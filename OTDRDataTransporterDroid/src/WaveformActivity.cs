@@ -335,7 +335,7 @@ namespace OTDR_Data_Transporter.Droid
                 DisplayMetrics metrics = Resources.DisplayMetrics;
                 // The cast applies to Density before the multiplication, so a density of 2.75
                 // becomes 2 and gives 16, not 22.
-                int ppi = (int)metrics.Density * 8;
+                int margin = (int)metrics.Density * 8;
                 int intWidtParam = metrics.WidthPixels;
                 int intHeightParam = metrics.HeightPixels;
                 int intImgButtonWidth = changeInformationAreaButton.Width;
@@ -367,7 +367,7 @@ namespace OTDR_Data_Transporter.Droid
                 }
 
                 // 8要素で計算
-                int applyBoxWidth = (intWorkInformationWidth - ppi) / 8;
+                int applyBoxWidth = (intWorkInformationWidth - margin) / 8;
 
 
                 m_currentEventView.SetFontSize(12);

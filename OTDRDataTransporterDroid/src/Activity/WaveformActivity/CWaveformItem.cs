@@ -53,8 +53,7 @@ namespace OTDR_Data_Transporter.Droid.Activity.WaveformActivity
         // タップした位置から対応するデータ番号を更新して位置を追従させる
         public void SetX(float x, int waveformWidth, int waveformHeight)
         {
-            int setIndex = ConvertPixelXToIndex(x, waveformWidth);
-            SetIndex(setIndex);
+            SetIndex(ConvertPixelXToIndex(x, waveformWidth));
         }
 
 
@@ -153,8 +152,7 @@ namespace OTDR_Data_Transporter.Droid.Activity.WaveformActivity
             double roughtIndex = (pixel / pixelByIndex) + 0.5;
 
 
-            int ret = (int)initialIndex + (int)roughtIndex;
-            return ret;
+            return (int)initialIndex + (int)roughtIndex;
         }
 
         public abstract void DrawItem(Canvas canvas, CWaveformView.DISPLAY_MODE displayMode, int waveformWidth, int waveformHeight);

@@ -92,9 +92,6 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
             fontSize = 0;
             boxWidth = 0;
 
-            // Read here but not used below; widths and sizes passed in later are applied as given.
-            float dencity = this.Resources.DisplayMetrics.Density;
-
             FrameLayout.LayoutParams lp = new FrameLayout.LayoutParams(
                 FrameLayout.LayoutParams.WrapContent,
                 FrameLayout.LayoutParams.WrapContent);
@@ -115,11 +112,11 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
 
             m_headerView = new CHeaderView(context);
 
-            LinearLayout.LayoutParams m_headerViewLp = new LinearLayout.LayoutParams(
+            LinearLayout.LayoutParams headerViewLp = new LinearLayout.LayoutParams(
                 LinearLayout.LayoutParams.WrapContent,
                 LinearLayout.LayoutParams.WrapContent);
 
-            m_headerView.LayoutParameters = m_headerViewLp;
+            m_headerView.LayoutParameters = headerViewLp;
 
             LayoutInflater inflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             // Inflated with no parent, so the root's own layout attributes are dropped; layout
@@ -127,7 +124,7 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
             View vw = inflater.Inflate(Resource.Layout.event_listview_item, null);
 
             // Shares the header's parameter object, so both rows wrap their content the same way.
-            vw.LayoutParameters = m_headerViewLp;
+            vw.LayoutParameters = headerViewLp;
 
             // These ids must match the ones the list adapter fills in, or this row and the list
             // rows would show different columns.

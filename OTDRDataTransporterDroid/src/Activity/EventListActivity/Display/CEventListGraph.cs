@@ -190,8 +190,7 @@ namespace OTDR_Data_Transporter.Droid.Activity.EventListActivity.Display
                 unitLoss = "----";
             }
             this.unitLoss = unitLoss;
-            Bitmap bitmap = GetBitmap(context, item.eventType);
-            eventType = bitmap;
+            eventType = GetBitmap(context, item.eventType);
             sectionIOR = item.sectionIOR.ToString("F5");
         }
 
