@@ -123,7 +123,7 @@ namespace OTDR_Data_Transporter.Droid
         {
             string result = null;
 
-            ISharedPreferences prefs = context.GetSharedPreferences(ACCOUNT_PREFS_NAME, 0);
+            ISharedPreferences prefs = context.GetSharedPreferences(ACCOUNT_PREFS_NAME, FileCreationMode.Private);
             string value = prefs.GetString(ACCESS_TOKEN_NAME, null);
             if (value != null)
             {
@@ -135,14 +135,14 @@ namespace OTDR_Data_Transporter.Droid
 
         private void storeToken(Context context, string token)
         {
-            ISharedPreferencesEditor edit = context.GetSharedPreferences(ACCOUNT_PREFS_NAME, 0).Edit();
+            ISharedPreferencesEditor edit = context.GetSharedPreferences(ACCOUNT_PREFS_NAME, FileCreationMode.Private).Edit();
             edit.PutString(ACCESS_TOKEN_NAME, token);
             edit.Commit();
         }
 
         private void ClearToken(Context context)
         {
-            var edit = context.GetSharedPreferences(ACCOUNT_PREFS_NAME, 0).Edit();
+            var edit = context.GetSharedPreferences(ACCOUNT_PREFS_NAME, FileCreationMode.Private).Edit();
             // Clears every key in the "prefs" file, not only the token.
             edit.Clear();
             edit.Commit();
@@ -151,7 +151,7 @@ namespace OTDR_Data_Transporter.Droid
         private void checkAppKeySetup(Context context)
         {
             // Check to make sure that we have a valid app key
-            Intent testIntent = new Intent("android.intent.action.VIEW");
+            Intent testIntent = new Intent(Intent.ActionView);
             String scheme = "db-" + APPKEY;
             String uri = scheme + "://" + 1 + "/text";
             testIntent.SetData(Android.Net.Uri.Parse(uri));

@@ -245,18 +245,18 @@ namespace OTDR_Data_Transporter.Droid
             builder.SetView(view);
             builder.SetTitle(GetString(Resource.String.selectWifi));
             builder.SetPositiveButton(GetString(Resource.String.back),
-                (a, b) =>
+                (sender, e) =>
                 {
                     return;
                 });
 
             builder.SetNeutralButton(GetString(Resource.String.connectMobile),
-                (a, b) =>
+                (sender, e) =>
                 {
                     ExecuteConnectMobile();
                 });
 
-            builder.SetNegativeButton(GetString(Resource.String.no), (a, b) =>
+            builder.SetNegativeButton(GetString(Resource.String.no), (sender, e) =>
             {
                 return;
             });
@@ -266,7 +266,7 @@ namespace OTDR_Data_Transporter.Droid
             // This is added after Show because AlertDialog buttons exist only once shown. The
             // handler from SetPositiveButton still runs as well.
             wifiDialog.GetButton((int)DialogButtonType.Positive).Click +=
-                (async (args, e) =>
+                (async (sender, e) =>
                 {
                     ssidList = await Task.Run(() =>
                     {
@@ -336,9 +336,7 @@ namespace OTDR_Data_Transporter.Droid
                 GetString(Resource.String.connectWifi),
                 (dialogSender, args) =>
                 {
-                    string password = passwordEditText.Text;
-
-                    this.ExecuteConnectWifi(ssid, password);
+                    this.ExecuteConnectWifi(ssid, passwordEditText.Text);
                 });
 
             builder.SetNegativeButton(GetString(Resource.String.no), (dialogSender, args) =>
@@ -463,10 +461,7 @@ namespace OTDR_Data_Transporter.Droid
         {
             this.SetNormalLayout();
 
-            DropboxFileAccessor dropboxAccess =
-                new DropboxFileAccessor(m_authManager.accessToken);
-
-            m_fileManager = new FileManager(dropboxAccess, DROPBOX_ROOT_DIR);
+            m_fileManager = new FileManager(new DropboxFileAccessor(m_authManager.accessToken), DROPBOX_ROOT_DIR);
 
             m_makeFolderButton.Enabled = true;
             m_saveButton.Enabled = true;
@@ -500,7 +495,6 @@ namespace OTDR_Data_Transporter.Droid
             }
             catch (AggregateException e)
             {
-                e.Message.ToString();
                 isSuccess = false;
             }
 
@@ -509,7 +503,6 @@ namespace OTDR_Data_Transporter.Droid
             if (true == isSuccess)
             {
                 var datas = new List<ListItem>();
-                int counter = 0;
 
                 foreach (KeyValuePair<string, bool> item in fileList)
                 {
@@ -558,12 +551,9 @@ namespace OTDR_Data_Transporter.Droid
                         timestamp = "",
                         clickEvent = null
                     });
-
-                    counter++;
                 }
 
-                var adapter = new StorageFileListAdapter(this, 0, datas);
-                m_fileList.Adapter = adapter;
+                m_fileList.Adapter = new StorageFileListAdapter(this, 0, datas);
 
                 m_path.Text = "Path:" + fileManager.currentDir;
             }
@@ -610,15 +600,15 @@ namespace OTDR_Data_Transporter.Droid
             SetContentView(Resource.Layout.Dropbox);
             m_makeFolderButton = FindViewById<Button>(Resource.Id.make_folder);
             m_makeFolderButton.Enabled = false;
-            m_makeFolderButton.Click += (args, e) =>
+            m_makeFolderButton.Click += (sender, e) =>
             {
                 AlertDialog.Builder builder = new AlertDialog.Builder(this);
                 // This reuses the password dialog layout for the folder name input.
                 View view = LayoutInflater.From(this)
                 .Inflate(Resource.Layout.PasswordInputDialog, (ViewGroup)FindViewById(Resource.Id.layout_root));
-                EditText passwordEditText = view.FindViewById<EditText>(Resource.Id.PasswordEditText);
+                EditText folderNameEditText = view.FindViewById<EditText>(Resource.Id.PasswordEditText);
 
-                passwordEditText.Hint = "folder name";
+                folderNameEditText.Hint = "folder name";
 
                 builder.SetTitle(GetString(Resource.String.makeNewFolder));
                 builder.SetMessage(GetString(Resource.String.inputFolderMsg));
@@ -628,13 +618,11 @@ namespace OTDR_Data_Transporter.Droid
                     (dialogSender, dialgArgs) =>
                     {
                         string pathOfFolder = m_fileManager.currentDir;
-                        string nameOfFolder = passwordEditText.Text;
+                        string nameOfFolder = folderNameEditText.Text;
 
                         // The folder is created on the UI thread. The listing is refreshed only
                         // when creation succeeds.
-                        bool isSuccess = m_fileManager.MakeFolder(pathOfFolder, nameOfFolder);
-
-                        if (true == isSuccess)
+                        if (true == m_fileManager.MakeFolder(pathOfFolder, nameOfFolder))
                         {
                             ExecuteChangeDir(m_fileManager.currentDir);
                         }
@@ -654,7 +642,7 @@ namespace OTDR_Data_Transporter.Droid
             m_saveButton.Enabled = false;
             // Builds the upload list off the UI thread before asking for confirmation, so the
             // dialog always shows a complete list.
-            m_saveButton.Click += async (args, e) =>
+            m_saveButton.Click += async (sender, e) =>
             {
                 CProcessingDialog fileCheckDialog = new CProcessingDialog(this);
                 fileCheckDialog.SetMessage(GetString(Resource.String.checkingFile));
@@ -822,8 +810,7 @@ namespace OTDR_Data_Transporter.Droid
         {
             m_authManager = new AuthManager();
 
-            bool isLogoutAlert = m_authManager.TryAuthentication(this);
-            if (false == isLogoutAlert)
+            if (false == m_authManager.TryAuthentication(this))
             {
                 this.PrepareFinish();
                 base.Finish();
@@ -835,19 +822,19 @@ namespace OTDR_Data_Transporter.Droid
                 builder.SetTitle(GetString(Resource.String.confirm));
                 builder.SetMessage(GetString(Resource.String.logoutFinishMsg));
                 builder.SetPositiveButton(GetString(Resource.String.logoutFinish),
-                    (a, b) => {
+                    (sender, e) => {
                         this.PrepareFinish();
                         m_authManager.ExecuteLogout(this);
                         base.Finish();
                     });
 
-                builder.SetNeutralButton(GetString(Resource.String.no), (a, b) =>
+                builder.SetNeutralButton(GetString(Resource.String.no), (sender, e) =>
                 {
                     return;
                 });
 
                 builder.SetNegativeButton(GetString(Resource.String.noLogoutFinish),
-                    (a, b) => {
+                    (sender, e) => {
                         this.PrepareFinish();
                         base.Finish();
                     });

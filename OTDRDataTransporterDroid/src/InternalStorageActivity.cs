@@ -101,7 +101,7 @@ namespace OTDR_Data_Transporter.Droid
 
             // フォルダの追加ボタンが押された場合のイベント
             var addFolderButton = FindViewById<Button>(Resource.Id.addFolderButton);
-            addFolderButton.Click += (args, e) =>
+            addFolderButton.Click += (sender, e) =>
             {
                 AlertDialog.Builder alert = new AlertDialog.Builder(this);
                 // The dialog layout holds the EditText read by the OK handler below.
@@ -133,8 +133,7 @@ namespace OTDR_Data_Transporter.Droid
 
                 });
 
-                AlertDialog dialog = alert.Create();
-                dialog.Show();
+                alert.Create().Show();
             };
 
 
@@ -142,11 +141,11 @@ namespace OTDR_Data_Transporter.Droid
             var sendFileButton = FindViewById<Button>(Resource.Id.sendFileButton);
             // Builds the file tree on the card in the background while a progress dialog is shown,
             // then asks before saving.
-            sendFileButton.Click += async (args, e) =>
+            sendFileButton.Click += async (sender, e) =>
             {
                 //ファイルリストを取得中のプログレスダイアログを表示する
                 CProcessingDialog fileCheckDialog = new CProcessingDialog(this);
-                fileCheckDialog.SetMessage(((Context)this).GetString(Resource.String.check_sending_files));
+                fileCheckDialog.SetMessage(this.GetString(Resource.String.check_sending_files));
                 fileCheckDialog.Show();
 
                 CFileTransfer fileTransfer = new CFileTransfer();
@@ -168,7 +167,6 @@ namespace OTDR_Data_Transporter.Droid
                     }
                     catch (Exception e2)
                     {
-                        var str = e2.Message.ToString();
                     }
                 }
                 fileCheckDialog.Dismiss();
@@ -178,21 +176,20 @@ namespace OTDR_Data_Transporter.Droid
                 {
                     // Dialog
                     AlertDialog.Builder alertDialog = new AlertDialog.Builder(this);
-                    alertDialog.SetTitle(((Context)this).GetString(Resource.String.download_confirm_title));
-                    alertDialog.SetMessage(((Context)this).GetString(Resource.String.download_confirm_message));
+                    alertDialog.SetTitle(this.GetString(Resource.String.download_confirm_title));
+                    alertDialog.SetMessage(this.GetString(Resource.String.download_confirm_message));
                     alertDialog.SetCancelable(true);
-                    alertDialog.SetPositiveButton(((Context)this).GetString(Resource.String.ok), (dialogSender, dialgArgs) =>
+                    alertDialog.SetPositiveButton(this.GetString(Resource.String.ok), (dialogSender, dialgArgs) =>
                     {
                         // ファイルの保存
                         ExecuteSaveFile(m_transportFilesDir, fileList);
                     });
 
-                    alertDialog.SetNegativeButton(((Context)this).GetString(Resource.String.cancel), (dialogSender, dialgArgs) =>
+                    alertDialog.SetNegativeButton(this.GetString(Resource.String.cancel), (dialogSender, dialgArgs) =>
                     {
 
                     });
-                    AlertDialog dialog = alertDialog.Create();
-                    dialog.Show();
+                    alertDialog.Create().Show();
                 }
                 else
                 {
@@ -220,11 +217,10 @@ namespace OTDR_Data_Transporter.Droid
         public async void DisplayLoadFile(string itemName)
         {
             CProcessingDialog dialog = new CProcessingDialog(this);
-            dialog.SetMessage(((Context)this).GetString(Resource.String.view_ini_title));
+            dialog.SetMessage(this.GetString(Resource.String.view_ini_title));
             dialog.Show();
 
 
-            var deviceAccessor = new DeviceFileAccessor();
             var dir = m_fileManager.currentDir;
             var extension = System.IO.Path.GetExtension(itemName).ToUpper();
 
@@ -314,7 +310,6 @@ namespace OTDR_Data_Transporter.Droid
 
             // ファイル一覧のリストアイテムを作成
             List<ListItem> items = new List<ListItem>();
-            int nPos = 0;
             // Thumbnails here are static icons only; timestamps and check-box handlers are left
             // empty.
             foreach (var file in fileList)
@@ -353,12 +348,9 @@ namespace OTDR_Data_Transporter.Droid
                     timestamp = "",
                     clickEvent = null,
                 });
-
-                nPos++;
             }
 
-            ArrayAdapter adapter = new StorageFileListAdapter(this, 0, items);
-            m_fileList.Adapter = adapter;
+            m_fileList.Adapter = new StorageFileListAdapter(this, 0, items);
 
             // 表示系を更新
             m_path.Text = "Path:" + m_fileManager.currentDir;

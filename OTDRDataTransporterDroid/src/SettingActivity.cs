@@ -74,8 +74,7 @@ namespace OTDR_Data_Transporter.Droid
 
             timeout.Adapter = timeoutItemList;
 
-            int selectIndexNum = ConvertTimeoutValueToIndex(timeoutValue);
-            timeout.SetSelection(selectIndexNum);
+            timeout.SetSelection(ConvertTimeoutValueToIndex(timeoutValue));
 
             // 「Done」ボタン
             m_doneButton = FindViewById<Button>(Resource.Id.settingActivity_done_button);
@@ -207,7 +206,6 @@ namespace OTDR_Data_Transporter.Droid
             }
             catch (Exception e)
             {
-                e.Message.ToString();
             }
 
             if (isSuccess)

@@ -266,9 +266,7 @@ namespace OTDR_Data_Transporter.Droid
                 (byte)((ip >> 16) & 0xFF),
                 (byte)((ip >> 24) & 0xFF) };
 
-            string IPAddress = ByteIp[0] + "." + ByteIp[1] + "." + ByteIp[2] + "." + ByteIp[3];
-
-            return IPAddress;
+            return ByteIp[0] + "." + ByteIp[1] + "." + ByteIp[2] + "." + ByteIp[3];
         }
 
         /// <summary>
