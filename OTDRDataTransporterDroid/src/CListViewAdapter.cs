@@ -97,16 +97,14 @@ namespace OTDR_Data_Transporter.Droid
             }
 
             // リストアイテムをセット
-            ArrayAdapter adapter = new FAFileListAdapter(context, 0, items);
             // Replacing the adapter discards the old items; Update() afterwards works on this new
             // list.
-            m_listView.Adapter = adapter;
+            m_listView.Adapter = new FAFileListAdapter(context, 0, items);
         }
 
         public void Update()
         {
-            BaseAdapter adapter = (BaseAdapter)m_listView.Adapter;
-            adapter.NotifyDataSetChanged();
+            ((BaseAdapter)m_listView.Adapter).NotifyDataSetChanged();
 
             m_listView.InvalidateViews();
         }
@@ -117,8 +115,7 @@ namespace OTDR_Data_Transporter.Droid
         /// </summary>
         public void Update(int position)
         {
-            View view = m_listView.GetChildAt(position - m_listView.FirstVisiblePosition);
-            m_listView.Adapter.GetView(position, view, m_listView);
+            m_listView.Adapter.GetView(position, m_listView.GetChildAt(position - m_listView.FirstVisiblePosition), m_listView);
         }
 
         public void OnScreenRotation(Context context)

@@ -13,7 +13,6 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Util;
 
-using OTDR_Data_Transporter.SORFileIO;
 using OTDR_Data_Transporter.SORFileIO.Reader;
 using OTDR_Data_Transporter.OTDRCore;
 using OTDR_Data_Transporter.Droid.Activity;
@@ -122,8 +121,7 @@ namespace OTDR_Data_Transporter.Droid
             }
 
             // リストアイテムをセット
-            ArrayAdapter adapter = new FAThumbnailAdapter(context, 0, items);
-            m_gridView.Adapter = adapter;
+            m_gridView.Adapter = new FAThumbnailAdapter(context, 0, items);
 
             // Runs after the adapter is set because the loader reads items back from
             // m_gridView.Adapter.
@@ -132,16 +130,14 @@ namespace OTDR_Data_Transporter.Droid
 
         public void Update()
         {
-            BaseAdapter adapter = (BaseAdapter)m_gridView.Adapter;
-            adapter.NotifyDataSetChanged();
+            ((BaseAdapter)m_gridView.Adapter).NotifyDataSetChanged();
 
             m_gridView.InvalidateViews();
         }
 
         public void Update(int position)
         {
-            View view = m_gridView.GetChildAt(position - m_gridView.FirstVisiblePosition);
-            m_gridView.Adapter.GetView(position, view, m_gridView);
+            m_gridView.Adapter.GetView(position, m_gridView.GetChildAt(position - m_gridView.FirstVisiblePosition), m_gridView);
         }
 
         public void OnScreenRotation(Context context)
@@ -154,8 +150,7 @@ namespace OTDR_Data_Transporter.Droid
             var windowSize = context.Resources.DisplayMetrics;
             // One column per 180 dp of screen width, truncated. Example: 1080 px at density 3.0
             // gives 1080 / 540 = 2 columns; a screen narrower than 180 dp gives 0.
-            var size = (int)(windowSize.WidthPixels / (windowSize.Density * 180));
-            m_gridView.SetNumColumns(size);
+            m_gridView.SetNumColumns((int)(windowSize.WidthPixels / (windowSize.Density * 180)));
         }
 
         /// <summary>
@@ -167,12 +162,12 @@ namespace OTDR_Data_Transporter.Droid
             // ファイルからバイナリを読み込む処理
                 await Task.Factory.StartNew(() =>
                 {
-                    int num = infos.Count;
+                    int infoCount = infos.Count;
                     // The adapter is captured once; if CreateDisplayFileList runs again meanwhile,
                     // this loop keeps editing the old adapter's items.
                     ArrayAdapter<ListItem> adapter = (ArrayAdapter<ListItem>)m_gridView.Adapter;
 
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < infoCount; i++)
                     {
                         int position = infos[i].position;                           // 編集対象のリストアイテムの位置
                         ListItem item = adapter.GetItem(position);
@@ -204,9 +199,7 @@ namespace OTDR_Data_Transporter.Droid
                             }
                             else if (extension == ".sor" || extension == ".SOR")
                             {
-                                CSorVer2 sor = new CSorVer2();
-                                CSorFileReader reader = new CSorFileReader(data);
-                                List<int> points = reader.ReadDataPoints();
+                                List<int> points = new CSorFileReader(data).ReadDataPoints();
                                 if (points != null)
                                 {
                                     var windowSize = context.Resources.DisplayMetrics;
@@ -216,7 +209,7 @@ namespace OTDR_Data_Transporter.Droid
                                     var height = (int)(windowSize.Density * 240);
 
 
-                                    var manager = new CWaveformManager((CSorVer2)null);
+                                    var manager = new CWaveformManager(null);
                                     // Points are thinned to 1000 before drawing so the view does
                                     // not plot every sample of a long trace.
                                     var reduckPoints = manager.GetDecimatedDataPoints(points, 1000);

@@ -36,10 +36,9 @@ namespace OTDR_Data_Transporter.Droid
             if (!m_convertViewList.ContainsKey(position))
             {
                 view = m_layoutInflater.Inflate(Resource.Layout.FileListElement, null);
-                TextCheckbox eventCheckbox = view.FindViewById<TextCheckbox>(Resource.Id.checkbox);
                 // The click handler comes from the item at first inflation. If the list contents
                 // change later, that handler stays tied to the row.
-                eventCheckbox.Click += item.clickEvent;
+                view.FindViewById<TextCheckbox>(Resource.Id.checkbox).Click += item.clickEvent;
                 m_convertViewList[position] = view;
             }
             else
@@ -87,8 +86,7 @@ namespace OTDR_Data_Transporter.Droid
             if (!m_convertViewList.ContainsKey(position))
             {
                 view = m_layoutInflater.Inflate(Resource.Layout.ThumbnailListElement, null);
-                TextCheckbox eventCheckbox = view.FindViewById<TextCheckbox>(Resource.Id.checkbox);
-                eventCheckbox.Click += item.clickEvent;
+                view.FindViewById<TextCheckbox>(Resource.Id.checkbox).Click += item.clickEvent;
                 m_convertViewList[position] = view;
             }
             else

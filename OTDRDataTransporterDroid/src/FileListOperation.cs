@@ -78,8 +78,7 @@ namespace OTDR_Data_Transporter.Droid
             {
                 if (m_fileManager.getIsDir(itemText))
                 {
-                    var dirPath = m_fileManager.GetNextDirPath(itemText);
-                    ExecuteChangeDir(dirPath);
+                    ExecuteChangeDir(m_fileManager.GetNextDirPath(itemText));
                 }
                 else
                 {
@@ -118,18 +117,17 @@ namespace OTDR_Data_Transporter.Droid
         /// </summary>
         public bool UpDir()
         {
-            bool isRootDir = false;
+            bool isMoved = false;
             try
             {
-                var dirPath = m_fileManager.GetUpDir();
-                ExecuteChangeDir(dirPath);
-                isRootDir = true;
+                ExecuteChangeDir(m_fileManager.GetUpDir());
+                isMoved = true;
             }
             catch
             {
                 
             }
-            return isRootDir;
+            return isMoved;
         }
 
         /// <summary>
@@ -200,9 +198,7 @@ namespace OTDR_Data_Transporter.Droid
 
                         // GrantReadUriPermission lets the external viewer read the content URI.
                         // NewTask is needed because the intent may leave this app's task.
-                        ActivityFlags flags = ActivityFlags.NewTask | ActivityFlags.ResetTaskIfNeeded | ActivityFlags.GrantReadUriPermission;
-
-                        intent.SetFlags(flags);
+                        intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ResetTaskIfNeeded | ActivityFlags.GrantReadUriPermission);
 
                         m_mainActivity.StartActivity(intent);
                     }
@@ -211,9 +207,7 @@ namespace OTDR_Data_Transporter.Droid
                         var intent = new Intent(Intent.ActionView);
                         intent.SetDataAndType(uri, "application/pdf");
 
-                        ActivityFlags flags = ActivityFlags.NewTask | ActivityFlags.ResetTaskIfNeeded | ActivityFlags.GrantReadUriPermission;
-
-                        intent.SetFlags(flags);
+                        intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ResetTaskIfNeeded | ActivityFlags.GrantReadUriPermission);
 
                         m_mainActivity.StartActivity(intent);
                     }
@@ -222,13 +216,11 @@ namespace OTDR_Data_Transporter.Droid
                         var sorVer2 = new CSorVer2();
                         // SOR files are parsed from the in-memory bytes, not from the saved copy.
                         var reader = new OTDR_Data_Transporter.SORFileIO.Reader.CSorFileReader(file);
-                        var isSuccess = reader.ReadSor(ref sorVer2);
 
-                        if (isSuccess)
+                        if (reader.ReadSor(ref sorVer2))
                         {
                             var waveform = new CWaveform();
-                            var manager = new CWaveformManager(sorVer2);
-                            manager.createWaveForm(ref waveform);
+                            new CWaveformManager(sorVer2).createWaveForm(ref waveform);
                             var intent = new Intent(m_mainActivity, typeof(WaveformActivity));
 
                             intent.PutExtra("fileName", itemName);
@@ -290,15 +282,13 @@ namespace OTDR_Data_Transporter.Droid
             if (!isActionMode)
             {
                 StartActionMode();
-                TextCheckbox checkBox = (TextCheckbox)sender;
-                checkBox.Checked = true;
+                ((TextCheckbox)sender).Checked = true;
             }
 
             bool isChecked = ((TextCheckbox)sender).Checked;
             string itemName = ((TextCheckbox)sender).text;
             m_fileManager.fileList[itemName] = isChecked;
-            ListItem item = ((TextCheckbox)sender).item;
-            item.isChecked = isChecked;
+            ((TextCheckbox)sender).item.isChecked = isChecked;
             CheckSelectedFilesNum();
 
             m_adapterState.Update();
@@ -334,12 +324,10 @@ namespace OTDR_Data_Transporter.Droid
                 var childView = view.GetChildAt(i);
                 if (childView != null)
                 {
-                    var checkbox = childView.FindViewById<TextCheckbox>(Resource.Id.checkbox);
-                    checkbox.Checked = isChecked;
+                    childView.FindViewById<TextCheckbox>(Resource.Id.checkbox).Checked = isChecked;
                 }
 
-                var item = m_adapterState.GetAdapterItem(i);
-                item.isChecked = isChecked;
+                m_adapterState.GetAdapterItem(i).isChecked = isChecked;
             }
 
             var fileList = m_fileManager.fileList;
@@ -392,8 +380,7 @@ namespace OTDR_Data_Transporter.Droid
         public void ResetFlashAirFileManager(string accessPointUrl)
         {
             var prevConnectedDevice = m_connectedDevice;
-            var networkManager = new WifiNetworkManager();
-            var networkBender = networkManager.GetNetworkBender(m_mainActivity);
+            var networkBender = new WifiNetworkManager().GetNetworkBender(m_mainActivity);
 
             if (networkBender.Equals("ac:3f:a4"))
             {

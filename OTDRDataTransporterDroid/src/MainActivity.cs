@@ -9,7 +9,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
-using Android.Locations;
 using Android.Net;
 using Android.OS;
 using Android.Runtime;
@@ -224,8 +223,6 @@ namespace OTDR_Data_Transporter.Droid
         /// </summary>
         private async void ExecuteStartUpTask()
         {
-            LocationManager locationManager = (LocationManager)this.GetSystemService(Context.LocationService);
-
             CProcessingDialog iniDownloadDialog = new CProcessingDialog(this);
             iniDownloadDialog.SetMessage(GetString(Resource.String.dialog_flashair_connect));
             iniDownloadDialog.Show();
@@ -241,8 +238,7 @@ namespace OTDR_Data_Transporter.Droid
                 // the listing goes to the instrument just found.
                 m_fileListOperation.ResetFlashAirFileManager(accessPointUrl);
 
-                string initDir = m_fileListOperation.currentDir;
-                m_fileListOperation.ExecuteChangeDir(initDir);
+                m_fileListOperation.ExecuteChangeDir(m_fileListOperation.currentDir);
                 return;
             }
             else
@@ -309,17 +305,17 @@ namespace OTDR_Data_Transporter.Droid
             // The buttons get empty handlers here, and real Click handlers are attached after
             // Show(). Replacing the button listeners this way keeps the dialog open when Refresh
             // is pressed.
-            wifiSelectBuilder.SetPositiveButton(Resource.String.button_refresh, (a, b) =>
+            wifiSelectBuilder.SetPositiveButton(Resource.String.button_refresh, (sender, e) =>
             {
                 return;
             });
 
-            wifiSelectBuilder.SetNegativeButton(Resource.String.button_cansel, (a, b) =>
+            wifiSelectBuilder.SetNegativeButton(Resource.String.button_cansel, (sender, e) =>
             {
                 return;
             });
 
-            wifiSelectBuilder.SetNeutralButton(Resource.String.button_targethands, (a, b) =>
+            wifiSelectBuilder.SetNeutralButton(Resource.String.button_targethands, (sender, e) =>
             {
                 return;
             });
@@ -328,20 +324,18 @@ namespace OTDR_Data_Transporter.Droid
             AlertDialog wifiDialog = wifiSelectBuilder.Show();
 
             // 再検索のイベントハンドラ
-            wifiDialog.GetButton((int)DialogButtonType.Positive).Click += async delegate (object args, EventArgs e)
+            wifiDialog.GetButton((int)DialogButtonType.Positive).Click += async delegate (object sender, EventArgs e)
             {
                 // Refresh rescans and swaps in a new adapter. The item handler reads the SSID from
                 // the list view itself, so it always sees the current list.
-                List<string> refreshSSIDList = await Task.Run(() => wifiNetworkManager.getFlashAirSSIDList(this));
-
-                ssidList = refreshSSIDList;
+                ssidList = await Task.Run(() => wifiNetworkManager.getFlashAirSSIDList(this));
                 adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, ssidList);
 
                 listView.Adapter = adapter;
             };
 
             // 対象機械キャンセルのイベントハンドラ
-            wifiDialog.GetButton((int)DialogButtonType.Neutral).Click += delegate (object args, EventArgs e)
+            wifiDialog.GetButton((int)DialogButtonType.Neutral).Click += delegate (object sender, EventArgs e)
             {
                 wifiDialog.Dismiss();
                 DisplayLocalNetWorkDialog();
@@ -377,16 +371,12 @@ namespace OTDR_Data_Transporter.Droid
 
         public List<IDictionary<string, object>> ReadConnectHistoryDictionary()
         {
-            StationModeData data = new StationModeData();
-
-            return data.ReadConnectHistoryDictionary(this);
+            return new StationModeData().ReadConnectHistoryDictionary(this);
         }
 
         private bool WriteConnectHistoryOneData(string ipAddr, string info)
         {
-            StationModeData data = new StationModeData();
-
-            return data.WriteConnectHistoryOneData(this, ipAddr, info);
+            return new StationModeData().WriteConnectHistoryOneData(this, ipAddr, info);
         }
 
         /// <summary>
@@ -409,19 +399,17 @@ namespace OTDR_Data_Transporter.Droid
 
             ipAddrEditText.Text = lastIpAddr;
 
-            SimpleAdapter adapter = new SimpleAdapter(this, dictionaryList, Android.Resource.Layout.SimpleListItem2, new string[] { "ipAddr", "info" }, new int[] { Android.Resource.Id.Text1, Android.Resource.Id.Text2 });
-
-            listView.Adapter = adapter;
+            listView.Adapter = new SimpleAdapter(this, dictionaryList, Android.Resource.Layout.SimpleListItem2, new string[] { "ipAddr", "info" }, new int[] { Android.Resource.Id.Text1, Android.Resource.Id.Text2 });
 
             // 検索アプリのビューをセット
             wifiSelectBuilder.SetView(wifiSelectView);
 
-            wifiSelectBuilder.SetNegativeButton(Resource.String.button_cansel, (a, b) =>
+            wifiSelectBuilder.SetNegativeButton(Resource.String.button_cansel, (sender, e) =>
             {
                 return;
             });
 
-            wifiSelectBuilder.SetNeutralButton(Resource.String.button_targethands, (a, b) =>
+            wifiSelectBuilder.SetNeutralButton(Resource.String.button_targethands, (sender, e) =>
             {
                 return;
             });
@@ -430,7 +418,7 @@ namespace OTDR_Data_Transporter.Droid
             AlertDialog wifiDialog = wifiSelectBuilder.Show();
 
             // 自分のいるサブネットを含むで検索
-            wifiSelectView.FindViewById<Button>(Resource.Id.button_localall_search).Click += async delegate (object args, EventArgs e)
+            wifiSelectView.FindViewById<Button>(Resource.Id.button_localall_search).Click += async delegate (object sender, EventArgs e)
             {
                 string ipAddr = ipAddrEditText.Text;
 
@@ -441,7 +429,7 @@ namespace OTDR_Data_Transporter.Droid
                 wifiDialog.Dismiss();
             };
 
-            wifiDialog.GetButton((int)DialogButtonType.Neutral).Click += delegate (object args, EventArgs e)
+            wifiDialog.GetButton((int)DialogButtonType.Neutral).Click += delegate (object sender, EventArgs e)
             {
                 DisplayWifiListDialog();
 
@@ -489,7 +477,6 @@ namespace OTDR_Data_Transporter.Droid
             // ネットワーク接続許可後バックグラウンド処理開始
             StationModeData data = new StationModeData();
 
-            string accessPointURL = "";
             (bool result, string accessPointUrl) = await data.TryCreateAQXXXXUrl(ipAddr);
 
             connectingDialog.Dismiss();
@@ -497,18 +484,15 @@ namespace OTDR_Data_Transporter.Droid
             // 成功したら
             if (result)
             {
-                accessPointURL = accessPointUrl;
-
                 // An address is added to the history only after its URL was built successfully.
                 WriteConnectHistoryOneData(ipAddr, info);
 
                 // ディレクトリ移動処理
                 SetActivityLayout(m_currentLayout);
 
-                m_fileListOperation.ResetFlashAirFileManager(accessPointURL);
+                m_fileListOperation.ResetFlashAirFileManager(accessPointUrl);
 
-                string currentDir = m_fileListOperation.currentDir;
-                m_fileListOperation.ExecuteChangeDir(currentDir);
+                m_fileListOperation.ExecuteChangeDir(m_fileListOperation.currentDir);
 
                 // Station mode is set so that uploads skip the network change to reach cloud
                 // storage (isNeedConnectionChange is false).
@@ -516,8 +500,6 @@ namespace OTDR_Data_Transporter.Droid
                 return;
             }
             AlertDialog errorDialog = DisplayErrorMessage(ERROR_TYPE.CONNECTION_ERROR);
-
-            Button closeButton = errorDialog.GetButton((int)DialogButtonType.Positive);
 
             // Closing the error dialog reopens the local-network dialog, so the user stays in the
             // retry loop.
@@ -529,16 +511,12 @@ namespace OTDR_Data_Transporter.Droid
 
         private void WriteLastTryConnectData(string lastIpAddr, string lastInfo)
         {
-            StationModeData data = new StationModeData();
-
-            data.WriteLastTryConnectData(this, lastIpAddr, lastInfo);
+            new StationModeData().WriteLastTryConnectData(this, lastIpAddr, lastInfo);
         }
 
         private void ReadLastTryConnectData(out string lastIpAddr, out string lastInfo)
         {
-            StationModeData data = new StationModeData();
-
-            data.ReadLastTryConnectData(this, out lastIpAddr, out lastInfo);
+            new StationModeData().ReadLastTryConnectData(this, out lastIpAddr, out lastInfo);
         }
 
         /// <summary>
@@ -563,9 +541,7 @@ namespace OTDR_Data_Transporter.Droid
 
             passwordBuilder.SetPositiveButton(GetString(Resource.String.button_ok), (dialogSender, args) =>
             {
-                string password = editText.Text;
-
-                ExecuteConnectWifi(ssid, password);
+                ExecuteConnectWifi(ssid, editText.Text);
             });
 
             passwordBuilder.SetNegativeButton(GetString(Resource.String.button_cansel), (dialogSender, args) =>
@@ -658,8 +634,7 @@ namespace OTDR_Data_Transporter.Droid
 
                 m_fileListOperation.ResetFlashAirFileManager(accessPointUrl);
 
-                string initDir = m_fileListOperation.currentDir;
-                m_fileListOperation.ExecuteChangeDir(initDir);
+                m_fileListOperation.ExecuteChangeDir(m_fileListOperation.currentDir);
 
                 // A card reached over its own Wi-Fi is not station mode, so uploads must switch
                 // networks to reach the internet.
@@ -671,8 +646,6 @@ namespace OTDR_Data_Transporter.Droid
             sharedPreferencesEditor.Remove("s" + ssid);
             sharedPreferencesEditor.Commit();
             AlertDialog errorDialog = DisplayErrorMessage(ERROR_TYPE.CONNECTION_ERROR);
-
-            Button closeButton = errorDialog.GetButton((int)DialogButtonType.Positive);
 
             // Dismissing the error reopens the SSID list for another try.
             errorDialog.DismissEvent += delegate (object sender, EventArgs e)
@@ -967,7 +940,6 @@ namespace OTDR_Data_Transporter.Droid
                 }
                 catch (Exception err)
                 {
-                    string errorMsg = err.Message.ToString();
                 }
             }
 
@@ -977,8 +949,6 @@ namespace OTDR_Data_Transporter.Droid
                 CProgressDialog dialog = new CProgressDialog(this);
                 dialog.SetProgressCount(0, fileTree.Count);
                 dialog.Show();
-
-                DeviceFileAccessor accessor = new DeviceFileAccessor();
 
                 string tempDir = this.GetExternalFilesDir(EXTERNAL_TEMP_DIR_NAME).ToString();
 
@@ -1029,8 +999,6 @@ namespace OTDR_Data_Transporter.Droid
 
                 if (result)
                 {
-                    FileListOperation.CONNECTED_DEVICE connectedDevice = m_fileListOperation.ConnectedDevice;
-
                     Intent intent = new Intent(this, typeof(DropboxActivity));
 
                     // The Dropbox screen gets the temp root as its base directory, and the
@@ -1079,7 +1047,6 @@ namespace OTDR_Data_Transporter.Droid
                 }
                 catch (Exception err)
                 {
-                    string errorMsg = err.Message.ToString();
                 }
             }
 
@@ -1197,9 +1164,7 @@ namespace OTDR_Data_Transporter.Droid
             mailSendIntent.PutExtra(Intent.ExtraEmail, "");
 
             // 添付ファイル
-            var uri = FileProvider.GetUriForFile(this, this.PackageName + ".fileprovider", new Java.IO.File(atatchmentFilePath));
-
-            mailSendIntent.PutExtra(Intent.ExtraStream, uri);
+            mailSendIntent.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(this, this.PackageName + ".fileprovider", new Java.IO.File(atatchmentFilePath)));
 
             // Request code 0 has no case in OnActivityResult, so the mail app's result is ignored.
             StartActivityForResult(mailSendIntent, 0);
@@ -1327,8 +1292,7 @@ namespace OTDR_Data_Transporter.Droid
 
                 m_fileListOperation.ResetFlashAirFileManager(accessPointUrl);
 
-                string initDir = m_fileListOperation.currentDir;
-                m_fileListOperation.ExecuteChangeDir(initDir);
+                m_fileListOperation.ExecuteChangeDir(m_fileListOperation.currentDir);
             }
         }
 
@@ -1357,8 +1321,7 @@ namespace OTDR_Data_Transporter.Droid
                     SetActivityLayout(ACTIVITY_LAYOUT.FILELIST);
                 }
 
-                string initDir = m_fileListOperation.currentDir;
-                m_fileListOperation.ExecuteChangeDir(initDir);
+                m_fileListOperation.ExecuteChangeDir(m_fileListOperation.currentDir);
 
                 // OnCreateOptionsMenu()を呼ぶ
                 InvalidateOptionsMenu();
@@ -1367,9 +1330,7 @@ namespace OTDR_Data_Transporter.Droid
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            int id = item.ItemId;
-
-            switch (id)
+            switch (item.ItemId)
             {
                 case (int)AC_MENU.reload:
                     {
@@ -1391,9 +1352,7 @@ namespace OTDR_Data_Transporter.Droid
                     }
                 case (int)AC_MENU.internal_storage:
                     {
-                        Intent intent = new Intent(this, typeof(InternalStorageActivity));
-
-                        StartActivity(intent);
+                        StartActivity(new Intent(this, typeof(InternalStorageActivity)));
 
                         break;
                     }

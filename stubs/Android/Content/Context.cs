@@ -19,7 +19,6 @@ namespace Android.Content
     {
         public const string WifiService = "wifi";
         public const string ConnectivityService = "connectivity";
-        public const string LocationService = "location";
         public const string LayoutInflaterService = "layout_inflater";
 
         private Resources m_resources;

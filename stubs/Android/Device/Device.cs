@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using Android.Locations;
 using Android.Net;
 using Android.Net.Wifi;
 
@@ -17,7 +16,6 @@ namespace Android.Host
 
         private readonly WifiManager m_wifiManager;
         private readonly ConnectivityManager m_connectivityManager;
-        private readonly LocationManager m_locationManager;
 
         public Device(DeviceSettings settings)
         {
@@ -28,7 +26,6 @@ namespace Android.Host
 
             m_wifiManager = new WifiManager(settings);
             m_connectivityManager = new ConnectivityManager(settings, m_wifiManager);
-            m_locationManager = new LocationManager();
         }
 
         /// <summary>The device the host runs on; when none was set, one from DeviceSettings.Load(null).</summary>
@@ -53,14 +50,13 @@ namespace Android.Host
         /// <summary>Absolute data folder ("~" expanded); created when missing.</summary>
         public string DataDir { get; }
 
-        /// <summary>"wifi", "connectivity" and "location" give their manager (the same each time); else null.</summary>
+        /// <summary>"wifi" and "connectivity" give their manager (the same each time); else null.</summary>
         public object GetSystemService(string name)
         {
             switch (name)
             {
                 case "wifi": return m_wifiManager;
                 case "connectivity": return m_connectivityManager;
-                case "location": return m_locationManager;
                 default: return null;
             }
         }

@@ -43,8 +43,8 @@ namespace OTDR_Data_Transporter.Droid.Activity.MainActivity.Display
             float dataLength = m_waveDatas.Count;
 
             // Example: 500 points on a 1000 pixel wide view gives 2 pixels per point.
-            float datapointScale = (float)Width / dataLength;
-            float waveFormScale = (float)Height / maxWaveData;
+            float datapointScale = Width / dataLength;
+            float waveFormScale = Height / maxWaveData;
 
             // 波形
             Paint paint = new Paint();
@@ -79,8 +79,7 @@ namespace OTDR_Data_Transporter.Droid.Activity.MainActivity.Display
             grid_paint.Color = Color.Black;
             grid_paint.SetStyle(Paint.Style.Stroke);
             // Dash and gap lengths scale with density so they look the same across screens.
-            DashPathEffect dash = new DashPathEffect(new float[] { metrics.Density * 1.0f, metrics.Density * 4.0f }, 0);
-            grid_paint.SetPathEffect(dash);
+            grid_paint.SetPathEffect(new DashPathEffect(new float[] { metrics.Density * 1.0f, metrics.Density * 4.0f }, 0));
             grid_paint.StrokeWidth = 2.0f;
 
             // Draws only the inner lines; the outer border is drawn above.
