@@ -380,14 +380,14 @@ namespace OTDR_Data_Transporter.Droid
         public void ResetFlashAirFileManager(string accessPointUrl)
         {
             var prevConnectedDevice = m_connectedDevice;
-            var networkBender = new WifiNetworkManager().GetNetworkBender(m_mainActivity);
+            var networkVendor = new WifiNetworkManager().GetNetworkVendor(m_mainActivity);
 
-            if (networkBender.Equals("ac:3f:a4"))
+            if (networkVendor.Equals(WifiNetworkManager.BSSID_VENDOR_WELBETOR))
             {
                 m_mainActivity.SupportActionBar.SetTitle(Resource.String.app_bar_connected_AQ1000);
                 m_connectedDevice = CONNECTED_DEVICE.AQ1000;
             }
-            else if (WifiNetworkManager.BSSID_BENDER_TOSHIBA.Contains(networkBender.ToUpper()))
+            else if (WifiNetworkManager.BSSID_VENDOR_TOSHIBA.Contains(networkVendor.ToUpper()))
             {
                 m_mainActivity.SupportActionBar.SetTitle(Resource.String.app_bar_connected_flash_air);
                 m_connectedDevice = CONNECTED_DEVICE.FLASH_AIR;

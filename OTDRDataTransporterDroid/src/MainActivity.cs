@@ -679,9 +679,9 @@ namespace OTDR_Data_Transporter.Droid
                 if (IsSuccess)
                 {
                     // 通信モジュールが東芝以外使用不可
-                    string bsssidBender = m_wifiNetworkManager.GetNetworkBender(this);
+                    string bssidVendor = m_wifiNetworkManager.GetNetworkVendor(this);
                     // When the vendor does not match, the error dialog below is shown.
-                    if (WifiNetworkManager.BSSID_BENDER_TOSHIBA.Contains(bsssidBender.ToUpper()))
+                    if (WifiNetworkManager.BSSID_VENDOR_TOSHIBA.Contains(bssidVendor.ToUpper()))
                     {
                         FlashAir flashAirClass = new FlashAirClient.FlashAir();
 

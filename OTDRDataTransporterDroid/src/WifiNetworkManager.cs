@@ -25,13 +25,13 @@ namespace OTDR_Data_Transporter.Droid
         private const string PREFS_NETWORK_OTHERS = "others";
 
         // 無線LAN親機のベンダー
-        public const string BSSID_BENDER_WELBETOR = "ac:3f:a4";
+        public const string BSSID_VENDOR_WELBETOR = "ac:3f:a4";
         /// <summary>
         /// BSSID prefixes are compared after ToUpper, so the entries here must stay upper case; the
         /// other vendor prefix is compared as given and stays lower case.
         /// </summary>
-        public static readonly List<string> BSSID_BENDER_TOSHIBA = new List<string>() { "00:08:0D", "00:0E:7B", "00:15:B7", "00:1C:7E", "00:23:18", "78:D6:B2", "88:73:84", "B8:6B:23", "E8:9D:87", "E8:E0:B7", "EC:21:E5", "F4:64:5D", "00:00:39", "E8:3A:97", "24:2F:FA", "8C:E3:8E", "98:6D:C8", "FC:00:12", "00:06:00", "C0:F9:45" };
-        public const string BSSID_BENDER_NONE = "00:00:00";
+        public static readonly List<string> BSSID_VENDOR_TOSHIBA = new List<string>() { "00:08:0D", "00:0E:7B", "00:15:B7", "00:1C:7E", "00:23:18", "78:D6:B2", "88:73:84", "B8:6B:23", "E8:9D:87", "E8:E0:B7", "EC:21:E5", "F4:64:5D", "00:00:39", "E8:3A:97", "24:2F:FA", "8C:E3:8E", "98:6D:C8", "FC:00:12", "00:06:00", "C0:F9:45" };
+        public const string BSSID_VENDOR_NONE = "00:00:00";
 
         // ステーションモード接続用
         private Model.StationModeData m_stationModeData = new Model.StationModeData();
@@ -140,7 +140,7 @@ namespace OTDR_Data_Transporter.Droid
                     var bssid = result.Bssid.Substring(0, 8);
                     if (false == SSID.Equals("")
                         &&
-                        (BSSID_BENDER_TOSHIBA.Contains(bssid.ToUpper()) || bssid.Equals(BSSID_BENDER_WELBETOR))
+                        (BSSID_VENDOR_TOSHIBA.Contains(bssid.ToUpper()) || bssid.Equals(BSSID_VENDOR_WELBETOR))
                         )
                     {
                         SSIDList.Add(SSID);
@@ -158,7 +158,7 @@ namespace OTDR_Data_Transporter.Droid
         /// </summary>
         /// <param name="context"></param>
         /// <returns>MACアドレス</returns>
-        public string GetNetworkBender(Context context)
+        public string GetNetworkVendor(Context context)
         {
             var wifiManager = context.GetSystemService(Context.WifiService) as WifiManager;
             var ret = "";
@@ -187,16 +187,16 @@ namespace OTDR_Data_Transporter.Droid
             if (false == getWifiState(context)) return ret;
 
             // ネットワークの親機の種類
-            string bssid = GetNetworkBender(context);
+            string bssid = GetNetworkVendor(context);
             // An all-zero prefix means no real access point, so no device is reported.
-            if (bssid.Equals(BSSID_BENDER_NONE)) return ret;
+            if (bssid.Equals(BSSID_VENDOR_NONE)) return ret;
 
             // 親機の種類を判別する
-            if (bssid.Equals(BSSID_BENDER_WELBETOR))
+            if (bssid.Equals(BSSID_VENDOR_WELBETOR))
             {
                 ret = FileListOperation.CONNECTED_DEVICE.AQ1000;
             }
-            else if (BSSID_BENDER_TOSHIBA.Contains(bssid.ToUpper()))
+            else if (BSSID_VENDOR_TOSHIBA.Contains(bssid.ToUpper()))
             {
                 ret = FileListOperation.CONNECTED_DEVICE.FLASH_AIR;
             }
@@ -283,16 +283,16 @@ namespace OTDR_Data_Transporter.Droid
             if (getWifiState(context))
             {
                 // 異なるネットワークの無線LAN親機か判別する
-                string bender = GetNetworkBender(context);
-                if (false == bender.Equals(BSSID_BENDER_NONE))
+                string vendor = GetNetworkVendor(context);
+                if (false == vendor.Equals(BSSID_VENDOR_NONE))
                 {
-                    if (BSSID_BENDER_TOSHIBA.Contains(bender.ToUpper()))
+                    if (BSSID_VENDOR_TOSHIBA.Contains(vendor.ToUpper()))
                     {
                         // The card is reached by host name rather than by the DHCP server address.
                         accessPointUrl = "http://" + "flashair/";
                         ret = true;
                     }
-                    else if (bender.Equals(BSSID_BENDER_WELBETOR))
+                    else if (vendor.Equals(BSSID_VENDOR_WELBETOR))
                     {
                         // IPアドレスを取得する
                         int ip = (context.GetSystemService(Context.WifiService) as WifiManager).DhcpInfo.ServerAddress;
@@ -306,7 +306,7 @@ namespace OTDR_Data_Transporter.Droid
                         accessPointUrl = "http://" + IPAddress + "/cgi-bin/";
                         ret = true;
                     }
-                    else if (string.IsNullOrEmpty(bender))
+                    else if (string.IsNullOrEmpty(vendor))
                     {
                         var model = new Model.StationModeData();
                         model.ReadLastTryConnectData(context, out string lastIpAddr, out string lastInfo);
